@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using WelsaZa.Platform;
 using Xamarin.Essentials;
 using System.Globalization;
+using Splat;
 
 namespace WelsaZa.Views
 {

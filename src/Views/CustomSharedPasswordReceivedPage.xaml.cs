@@ -2,6 +2,7 @@ using WelsaZa.Helpers;
 using WelsaZa.Services;
 using WelsaZa.ViewModels;
 using Xamarin.Forms;
+using Splat;
 
 namespace WelsaZa.Views
 {

@@ -6,6 +6,7 @@ using WelsaZa.Platform;
 using WelsaZa.Services;
 using WelsaZa.ViewModels;
 using Xamarin.Forms;
+using Splat;
 
 namespace WelsaZa.Views
 {

@@ -186,7 +186,7 @@ namespace WelsaZa.Views
                 }
 
                 // Only ordinary entries get a menu past this point.
-                if (rowItem.ItemType != RowItemType.DefaultItem)
+                if (rowItem.ItemType != RowItemType.Password)
                     return;
 
                 var passwordEntry = await DataService

@@ -55,6 +55,14 @@ namespace WelsaZa.Models
         AddNewPersonalIDs,
         Stub,
         Unknown,
+        PropertySetting,
+        CheckBoxProperty,
+        SelectProperty,
+        Donate,
+        Refresh,
+        Connected,
+        About,
+        WatchTutorial,
     }
     /// <summary>
     /// Keeps the same members in the same order as RowItemType, so both share underlying values.
@@ -73,6 +81,14 @@ namespace WelsaZa.Models
         AddNewPersonalIDs,
         Stub,
         Unknown,
+        PropertySetting,
+        CheckBoxProperty,
+        SelectProperty,
+        Donate,
+        Refresh,
+        Connected,
+        About,
+        WatchTutorial,
     }
 }
 namespace WelsaZa.Models.JsonObjects
