@@ -38,12 +38,13 @@ namespace WelsaZa.Server
     {
         public const string PublicKeyGuid = "62198f3c-7d4c-48fa-93a6-468ce6034a73";
 
-        public Dictionary<string, Account> Accounts = new Dictionary<string, Account>();
+        // users are matched without regard to case (e-mail addresses); the stored strings are kept as first sent
+        public Dictionary<string, Account> Accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
         // user -> (guid -> item): one item per user and guid
-        public Dictionary<string, Dictionary<string, Item>> Items = new Dictionary<string, Dictionary<string, Item>>();
+        public Dictionary<string, Dictionary<string, Item>> Items = new Dictionary<string, Dictionary<string, Item>>(StringComparer.OrdinalIgnoreCase);
         public List<Share> Shares = new List<Share>();
         // user -> the last two-factor code sent and not yet used
-        public Dictionary<string, string> TwoFactorCodes = new Dictionary<string, string>();
+        public Dictionary<string, string> TwoFactorCodes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         // e-mails (or full user strings) of the accounts with two-factor on; case-insensitive
         public HashSet<string> TwoFactorAccounts = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         // users that asked for the extension links, in order
@@ -61,8 +62,5 @@ namespace WelsaZa.Server
                 Items[user] = items = new Dictionary<string, Item>();
             return items;
         }
-
-        public Share FindShare(string sender, string guid, string recipient) =>
-            Shares.LastOrDefault(s => (sender == null || s.Sender == sender) && s.Guid == guid && s.Recipient == recipient);
     }
 }
