@@ -210,6 +210,7 @@ namespace WelsaZa
 			Locator.CurrentMutable.RegisterConstant (new AccountService (Locator.Current.GetService<DataService> (), Locator.Current.GetService<ApiService> (), Locator.Current.GetService<CryptoService> (), Locator.Current.GetService<SettingsService> (), Locator.Current.GetService<StorageService> ()));
 			Locator.CurrentMutable.RegisterConstant (new SharingService (Locator.Current.GetService<ApiService> (), Locator.Current.GetService<DataService> (), Locator.Current.GetService<CryptoService> (), Locator.Current.GetService<SettingsService> (), Locator.Current.GetService<DialogsService>()));
 			Locator.CurrentMutable.RegisterConstant (new PasswordGeneratorService (Locator.Current.GetService<DataService> (), Locator.Current.GetService<CryptoService> (), Locator.Current.GetService<SettingsService> ()));
+			Locator.CurrentMutable.RegisterConstant (new TileItemsService (Locator.Current.GetService<SettingsService> (), Locator.Current.GetService<StorageService> ()));
 
 
 			Locator.CurrentMutable.RegisterConstant(new PasswordsViewModel (Locator.Current.GetService<SharingService> (), Locator.Current.GetService<DataService> (), Locator.Current.GetService<TileItemsService> (), Locator.Current.GetService<RowItemsService> (), Locator.Current.GetService<DialogsService> ()));

@@ -60,6 +60,7 @@ namespace WelsaZa.Controls
         public TileView_old(ListViewCachingStrategy cachingStrategy) : base(cachingStrategy)
         {
             this.ItemSelected += OnItemSelected;
+            this.SizeChanged += ListViewSizeChanged;
             RowWidth = 0;
         }
 

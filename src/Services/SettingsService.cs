@@ -76,7 +76,7 @@ namespace WelsaZa.Services
             // ciphertext from before a clear could not be decrypted with the new key, and this is
             // why Settings is emptied first.
             KeyMaterial = CryptoService.CreateKeyMaterial((Guid.NewGuid().ToString("N")
-            + "<KEY_MATERIAL_SUFFIX>"), "<KEY_MATERIAL_SALT>", 1);
+            + "<KEY_MATERIAL_SUFFIX>"), CryptoService.GenerateRandomHex(32), 1);
         }
 
         private void SetValue(string propertyName, string propertyValue)

@@ -53,4 +53,10 @@ namespace WelsaZa.ViewModels
         Passport,
         Membership,
     }
+
+    public enum PinCodePageType
+    {
+        Create,
+        Unlock,
+    }
 }

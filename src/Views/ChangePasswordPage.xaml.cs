@@ -198,7 +198,7 @@ namespace WelsaZa.Views
                 var saltReceived = await ApiService.GetSalt(new SaltSent { User = $"{PlatformConstants.Prefix}%{StorageService.UserEmail}" });
                 var oldTransferKey = CryptoService.CreateKeyMaterial(Password, saltReceived.Salt, 200);
                 var newTransferKey = CryptoService.CreateKeyMaterial(SecurePasswordViewModel.Password, saltReceived.Salt);
-                var newCryptoKey = CryptoService.CreateKeyMaterial(SecurePasswordViewModel.Password, "SALT_PLACEHOLDER", 1);
+                var newCryptoKey = CryptoService.CreateKeyMaterial(SecurePasswordViewModel.Password, "a703a5d25d56d80de47637f840cbce59", 1);
 
                 if (oldTransferKey != SettingsService.TransferKey)
                     throw new Exception(AppResources.wrong_current_password);

@@ -146,10 +146,10 @@ namespace WelsaZa.Views
 			// Columns are how many tiles of ItemsSizeRequest plus a 10-unit margin fit in the
 			// width minus 10. Both sides are rounded to int before the integer division, so a
 			// width of 370 and a size of 80 give 360 / 90 = 4.
-			CollectionViewSpan = Convert.ToInt32(Width - 10) / Convert.ToInt32(ItemsSizeRequest + 10);
+			var span = Convert.ToInt32(Width - 10) / Convert.ToInt32(ItemsSizeRequest + 10);
 			// A width narrower than one tile plus its margin gives 0 columns. At least one column
-			// is kept so the division below is never by zero.
-			if (CollectionViewSpan <= 0) { CollectionViewSpan = 1; }
+			// is kept so the division below is never by zero, and the bound grid never sees 0.
+			CollectionViewSpan = span <= 0 ? 1 : span;
             // This is the space left over per column after 20 units of padding and each tile's
             // margin. It can be negative. With 370 and 80: (350 - 90 * 4) / 4 = -2.5, so tiles
             // shrink to 77.5 to fill the row exactly.
