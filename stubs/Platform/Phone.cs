@@ -3,7 +3,6 @@
 // the page and its views as rendered, lays the page out on a 360 x 640 screen and sends it
 // Appearing, and Disappearing to the page it covers. It also reads a page's visible texts.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -154,10 +153,17 @@ namespace WelsaZa.Platform.Stubs
                 covered?.SendDisappearing();
                 if (top != null)
                 {
-                    Realize(top);
-                    top.Layout(new Rectangle(0, 0, PhoneDeviceInfo.ScreenWidth, PhoneDeviceInfo.ScreenHeight));
                     Console.WriteLine($"[screen] {top.GetType().Name}");
+                    var webViews = new List<WebView>();
+                    Realize(top, webViews);
+                    top.Layout(new Rectangle(0, 0, PhoneDeviceInfo.ScreenWidth, PhoneDeviceInfo.ScreenHeight));
                     top.SendAppearing();
+                    // A web view starts loading when it is shown, and its first page arrives
+                    // after the page has appeared.
+                    foreach (var webView in webViews)
+                    {
+                        PhoneWebView.Attach(webView);
+                    }
                 }
                 return top;
             }
@@ -239,21 +245,22 @@ namespace WelsaZa.Platform.Stubs
         }
 
         /// <summary>
-        /// Does what creating the renderers does: each view of the page is marked as rendered, web
-        /// views get their stand-in, and views added later are treated the same.
+        /// Does what creating the renderers does: each view of the page is marked as rendered and
+        /// its web views are collected for their stand-in; views added later are treated the same,
+        /// their web views attached at once.
         /// </summary>
-        static void Realize(Page page)
+        static void Realize(Page page, List<WebView> webViews)
         {
-            Render(page);
+            Render(page, webViews);
             if (realizedPages.TryGetValue(page, out _))
             {
                 return;
             }
             realizedPages.Add(page, null);
-            page.DescendantAdded += (sender, e) => Render(e.Element);
+            page.DescendantAdded += (sender, e) => Render(e.Element, null);
         }
 
-        static void Render(Element element)
+        static void Render(Element element, List<WebView> webViews)
         {
             if (element is VisualElement visualElement)
             {
@@ -261,19 +268,46 @@ namespace WelsaZa.Platform.Stubs
             }
             if (element is WebView webView)
             {
-                PhoneWebView.Attach(webView);
+                if (webViews == null)
+                {
+                    PhoneWebView.Attach(webView);
+                }
+                else
+                {
+                    webViews.Add(webView);
+                }
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToArray())
             {
-                Render(child);
+                Render(child, webViews);
             }
         }
 
-        static void AddTexts(Element element, List<string> texts)
+        static void AddTexts(Element element, List<string> texts) => AddTexts(element, texts, Point.Zero, false);
+
+        /// <summary>
+        /// Leaves out what a person cannot see: hidden or (all but) transparent views, and laid out
+        /// views moved off the screen, unless a scroll view can bring them in. The origin is where
+        /// the element's parent is on the screen.
+        /// </summary>
+        static void AddTexts(Element element, List<string> texts, Point origin, bool scrollable)
         {
-            if (element is VisualElement visualElement && !visualElement.IsVisible)
+            if (element is VisualElement visualElement)
             {
-                return;
+                if (!visualElement.IsVisible || visualElement.Opacity < 0.01)
+                {
+                    return;
+                }
+                if (visualElement.Width >= 0 && visualElement.Height >= 0)
+                {
+                    origin = new Point(origin.X + visualElement.X + visualElement.TranslationX, origin.Y + visualElement.Y + visualElement.TranslationY);
+                    bool offScreen = origin.X >= PhoneDeviceInfo.ScreenWidth || origin.Y >= PhoneDeviceInfo.ScreenHeight
+                        || origin.X + visualElement.Width <= 0 || origin.Y + visualElement.Height <= 0;
+                    if (offScreen && !scrollable)
+                    {
+                        return;
+                    }
+                }
             }
             switch (element)
             {
@@ -310,7 +344,7 @@ namespace WelsaZa.Platform.Stubs
             }
             foreach (var child in ((IElementController)element).LogicalChildren.ToArray())
             {
-                AddTexts(child, texts);
+                AddTexts(child, texts, origin, scrollable || element is ScrollView);
             }
         }
 
