@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Microsoft.AspNetCore.Builder;
+using Splat;
+using WelsaZa.Constants;
+using WelsaZa.Platform.Stubs;
+using WelsaZa.Server;
+using WelsaZa.Services;
+using WelsaZa.Views;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace WelsaZa.Tests
+{
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+
+    /// <summary>
+    /// One server stand-in, one phone and one App for the whole run, as App and the Splat locator
+    /// are global. Tests start from a page on top that they wait for, and make their own accounts.
+    /// </summary>
+    public class AppFixture : IDisposable
+    {
+        public const string TwoFactorEmail = "second.factor@example.com";
+
+        public WebApplication Server { get; }
+        public ServerState State { get; }
+        public App App { get; }
+        public ToastRecorder Dialogs { get; } = new ToastRecorder();
+
+        public AppFixture()
+        {
+            Server = StandInServer.Build("http://127.0.0.1:0", new[] { TwoFactorEmail });
+            Server.StartAsync().GetAwaiter().GetResult();
+            State = StandInServer.StateOf(Server);
+            ApiConstants.BaseAddress = Server.Urls.First().TrimEnd('/') + "/";
+
+            var storage = Path.Combine(Path.GetTempPath(), "welsaza-tests-" + Guid.NewGuid().ToString("N"), "storage.json");
+            Phone.Setup(storage);
+            UserDialogs.Instance = Dialogs;
+            App = Phone.CreateApp();
+        }
+
+        public T Service<T>() => Locator.Current.GetService<T>();
+
+        /// <summary>
+        /// Closes what is open and starts the app again, as a launch with the storage as it is now.
+        /// </summary>
+        public async Task<Page> Restart()
+        {
+            await CloseModals();
+            App.SendStart();
+            return Phone.TopPage;
+        }
+
+        public async Task CloseModals()
+        {
+            var navigation = Application.Current.MainPage.Navigation;
+            while (navigation.ModalStack.Count > 0)
+                await navigation.PopModalAsync(false);
+            await navigation.PopToRootAsync(false);
+        }
+
+        /// <summary>
+        /// A new account made through the account service, signed in and on the passwords page.
+        /// </summary>
+        public async Task<string> SignUp(string password = "Secret-pass-1")
+        {
+            var email = $"user{Guid.NewGuid():N}@example.com";
+            await CloseModals();
+            await Service<AccountService>().Register(email, password);
+            Service<SettingsService>().IsRegisteredUser = true;
+            MessagingCenter.Send(Application.Current, "UpdateMasterPageLogin", email);
+            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = "Passwords", TargetType = typeof(PasswordsPage) });
+            Phone.WaitForPage<PasswordsPage>();
+            return email;
+        }
+
+        public static void WaitUntil(Func<bool> condition, string what, int seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > end)
+                    throw new TimeoutException("Waited in vain for " + what + "; on top: " + Phone.Describe(Phone.TopPage));
+                Thread.Sleep(20);
+            }
+        }
+
+        public void Dispose()
+        {
+            Server.StopAsync().GetAwaiter().GetResult();
+        }
+    }
+
+    /// <summary>
+    /// Takes the place of the dialogs package's instance, keeping what the user was shown.
+    /// </summary>
+    public class ToastRecorder : IUserDialogs
+    {
+        private readonly List<string> toasts = new List<string>();
+
+        public string LastToast { get { lock (toasts) return toasts.LastOrDefault(); } }
+
+        public IReadOnlyList<string> Toasts { get { lock (toasts) return toasts.ToList(); } }
+
+        public void Clear() { lock (toasts) toasts.Clear(); }
+
+        public void ShowLoading(string title = null) { }
+
+        public void HideLoading() { }
+
+        public IDisposable Toast(ToastConfig config)
+        {
+            lock (toasts) toasts.Add(config.Message);
+            return null;
+        }
+
+        public void WaitForToast(string text, int seconds = 10) =>
+            AppFixture.WaitUntil(() => Toasts.Contains(text), "the toast \"" + text + "\" (shown: " + string.Join(" / ", Toasts) + ")", seconds);
+    }
+}
