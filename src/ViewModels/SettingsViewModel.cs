@@ -183,8 +183,8 @@ namespace WelsaZa.ViewModels
         /// <summary>
         /// Copies the stored settings into the bound properties. Each value that differs from the
         /// shown one changes its switch or the picker, whose handler then writes the same value
-        /// back; only the PIN switch is set with its handler detached, so that loading it opens no
-        /// dialog.
+        /// back (the one-click handler sees it stored and opens nothing); only the PIN switch is
+        /// set with its handler detached, so that loading it opens no dialog.
         /// </summary>
         public void UpdateSettingsPage()
         {

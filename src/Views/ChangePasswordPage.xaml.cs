@@ -195,7 +195,7 @@ namespace WelsaZa.Views
         {
             try
             {
-                var saltReceived = await ApiService.GetSalt(new SaltSent { User = $"{PlatformConstants.Prefix}%{StorageService.UserEmail}" });
+                var saltReceived = await ApiService.GetSalt(new SaltSent { User = $"{PlatformConstants.Prefix}%{SettingsService.Login}" });
                 var oldTransferKey = CryptoService.CreateKeyMaterial(Password, saltReceived.Salt, 200);
                 var newTransferKey = CryptoService.CreateKeyMaterial(SecurePasswordViewModel.Password, saltReceived.Salt);
                 var newCryptoKey = CryptoService.CreateKeyMaterial(SecurePasswordViewModel.Password, "a703a5d25d56d80de47637f840cbce59", 1);

@@ -96,7 +96,12 @@ namespace WelsaZa.Views
         private async void OnOneClickLoginSwitchToggled(object sender, ToggledEventArgs e)
         {
             // The value is stored before navigating, and the accessibility page opens on every
-            // toggle, whether on or off.
+            // change, whether on or off. Showing the stored value in UpdateSettingsPage toggles the
+            // switch too, but changes nothing.
+            if (StorageService.OneClickLogin == ViewModel.OneClickLogin)
+            {
+                return;
+            }
             StorageService.OneClickLogin = ViewModel.OneClickLogin;
             await Application.Current.MainPage.Navigation.PushAsync(new AccessibilitySettingsPage());
         }
