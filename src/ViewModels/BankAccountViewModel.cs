@@ -3,7 +3,6 @@ using WelsaZa.Localization;
 using WelsaZa.Models.JsonObjects;
 using WelsaZa.Services;
 using System;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Splat;
@@ -217,30 +216,13 @@ namespace WelsaZa.ViewModels
 
         /// <summary>
         /// The bank name and account number are required, the bank name being the title of the
-        /// wallet tile. Routing number and PIN are free text; a SWIFT code or IBAN, when given,
-        /// must have its standard shape. Returns null when the fields are fine.
+        /// wallet tile; the other fields are free text. Returns null when the fields are fine.
         /// </summary>
         static string GetFieldsError(BankAccountEntry bankAccountEntry)
         {
             if (Validator.IsEmpty(bankAccountEntry.BankName, bankAccountEntry.AccountNumber))
             {
                 return AppResources.all_fields_required;
-            }
-
-            // SWIFT/BIC: 4 letters of bank, 2 letters of country, 2 of location and an optional
-            // 3 of branch, 8 or 11 in all.
-            if (Validator.IsNotEmpty(bankAccountEntry.SwiftCode)
-                && !Regex.IsMatch(bankAccountEntry.SwiftCode.Trim(), "^[A-Za-z]{6}[A-Za-z0-9]{2}([A-Za-z0-9]{3})?$"))
-            {
-                return "Invalid SWIFT code";
-            }
-
-            // IBAN: 2 letters of country and 2 check digits, then 11 to 30 letters or digits;
-            // the spaces it is often written with are ignored.
-            if (Validator.IsNotEmpty(bankAccountEntry.IBAN)
-                && !Regex.IsMatch(bankAccountEntry.IBAN.Replace(" ", string.Empty), "^[A-Za-z]{2}\\d{2}[A-Za-z0-9]{11,30}$"))
-            {
-                return "Invalid IBAN";
             }
 
             return null;

@@ -72,11 +72,12 @@ namespace WelsaZa.Views
 
         /// <summary>
         /// The tile view reports how many row items it laid out after each reconfigure, and this is
-        /// copied to the view model.
+        /// copied to the view model, which then loads the sites in rows of that many.
         /// </summary>
         private void OnReconfigureUpdateComplete(int rowItemsCount)
         {
             ViewModel.RowItemsCount = rowItemsCount;
+            ViewModel.LoadItemsCommand.Execute(null);
         }
 
         private async void OnPopularSiteItemTapped(Guid itemGuid)

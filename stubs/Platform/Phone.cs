@@ -156,6 +156,12 @@ namespace WelsaZa.Platform.Stubs
                     Console.WriteLine($"[screen] {top.GetType().Name}");
                     var webViews = new List<WebView>();
                     Realize(top, webViews);
+                    // The pages holding it (navigation and flyout pages) have renderers too, so
+                    // their alerts, such as Application.Current.MainPage.DisplayAlert, are shown.
+                    for (var holder = top.Parent as VisualElement; holder != null; holder = holder.Parent as VisualElement)
+                    {
+                        holder.IsPlatformEnabled = true;
+                    }
                     top.Layout(new Rectangle(0, 0, PhoneDeviceInfo.ScreenWidth, PhoneDeviceInfo.ScreenHeight));
                     top.SendAppearing();
                     // A web view starts loading when it is shown, and its first page arrives
