@@ -7,6 +7,7 @@ using Splat;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -48,6 +49,7 @@ namespace WelsaZa.ViewModels.Abstract
         private readonly WebViewer webViewer;
         private readonly BrowserPage page;
         private Func<string, Task<string>> evaluateJavascript;
+        private int navigations;
 
         public ObservableCollection<BSPMenuItem> BSPMenuItems { get; } = new ObservableCollection<BSPMenuItem>();
 
@@ -67,7 +69,6 @@ namespace WelsaZa.ViewModels.Abstract
         }
 
         private DataService DataService { get; } = Locator.Current.GetService<DataService>();
-        private SharingService SharingService { get; } = Locator.Current.GetService<SharingService>();
 
         public BrowserViewModel(WebViewer webViewer, BrowserPage page)
         {
@@ -106,22 +107,25 @@ namespace WelsaZa.ViewModels.Abstract
                 return;
             }
 
+            // A page that loads while an earlier one is still being searched (a redirect, say)
+            // takes the sheet over: the earlier search is dropped, so no site's entries mix.
+            var navigation = Interlocked.Increment(ref navigations);
             await page.ExecuteBSPExpandLoadingStepCommand().ConfigureAwait(true);
 
             var siteEntries = (await DataService.GetPasswordEntries().ConfigureAwait(true))
                 .Where(p => string.Equals(p.Hostname, host, StringComparison.OrdinalIgnoreCase))
                 .ToList();
+            if (navigation != navigations)
+            {
+                return;
+            }
             foreach (var entry in siteEntries)
             {
-                // A password shared without the right to see it has a state with AllowSeePwd 0;
-                // own passwords have no state.
-                var state = await SharingService.GetSharedStatusBy(entry.Guid).ConfigureAwait(true);
                 BSPMenuItems.Add(new BSPMenuItem
                 {
                     OpenData = entry.Username,
                     SecretData = entry.Password,
-                    MenuItemType = BSPMenuItemType.Password,
-                    AllowSeePassword = state == null || state.AllowSeePwd != 0
+                    MenuItemType = BSPMenuItemType.Password
                 });
             }
 

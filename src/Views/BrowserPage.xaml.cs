@@ -96,6 +96,11 @@ namespace WelsaZa.Views
             return true;
         }
 
+        protected override bool OnBackButtonPressed()
+        {
+            return TryGoBack() || base.OnBackButtonPressed();
+        }
+
         public async Task ExecuteExpandSlidingPanelCommand()
         {
             Device.BeginInvokeOnMainThread(() =>

@@ -205,7 +205,7 @@ namespace WelsaZa.Tests
         {
             var email = await fixture.SignUp();
             var settings = OpenFromMenu<SettingsPage>("Settings");
-            Click(settings, "Connect to multiple devices");
+            AppFixture.Click(settings, "Connect to multiple devices");
             var connect = Phone.WaitForPage<ConnectToMultipleDevicesPage>();
             connect.YesCommand.Execute(null);
 
@@ -273,40 +273,26 @@ namespace WelsaZa.Tests
             return Phone.WaitForPage<T>();
         }
 
-        /// <summary>
-        /// Taps the item of the menu with this title.
-        /// </summary>
         private T OpenFromMenu<T>(string title) where T : Page
         {
-            var menu = (ListView)((StackLayout)((ContentPage)Main.Flyout).Content).Children.Single(v => v is ListView);
-            menu.SelectedItem = Main.MenuItems.Single(item => item.Title == title);
+            fixture.ChooseInMenu(title);
             return Phone.WaitForPage<T>();
-        }
-
-        private static void Click(Element element, string text)
-        {
-            foreach (var child in ((IElementController)element).LogicalChildren.ToArray())
-            {
-                if (child is Button button && button.Text == text)
-                    ((IButtonController)button).SendClicked();
-                else
-                    Click(child, text);
-            }
         }
 
         private ChangePasswordPage OpenChangePassword()
         {
-            Click(OpenFromMenu<SettingsPage>("Settings"), "Change master password");
+            AppFixture.Click(OpenFromMenu<SettingsPage>("Settings"), "Change master password");
             return Phone.WaitForPage<ChangePasswordPage>();
         }
 
         /// <summary>
-        /// Adds a password as the passwords page does and shows the list again, which loads it.
+        /// Adds a password as the passwords page does and pulls the list to refresh, which loads it.
         /// </summary>
         private async Task AddPassword(string title)
         {
             await fixture.Service<DataService>().CreatePassword(new PasswordEntry { Guid = Guid.NewGuid(), Title = title, Username = "me", Password = "p4ss", Url = "https://mail.example.com/" });
-            var passwords = OpenFromMenu<PasswordsPage>("Passwords");
+            var passwords = Phone.WaitForPage<PasswordsPage>();
+            passwords.PasswordsTileViewControl.RefreshCommand.Execute(null);
             AppFixture.WaitUntil(() => Phone.VisibleTexts(passwords).Any(t => t.Contains(title)), "the new password in the list");
         }
 

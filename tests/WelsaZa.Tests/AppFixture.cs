@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -11,6 +12,7 @@ using WelsaZa.Constants;
 using WelsaZa.Platform.Stubs;
 using WelsaZa.Server;
 using WelsaZa.Services;
+using WelsaZa.ViewModels;
 using WelsaZa.Views;
 using Xamarin.Forms;
 using Xunit;
@@ -71,28 +73,84 @@ namespace WelsaZa.Tests
         }
 
         /// <summary>
-        /// A new account made through the account service, signed in and on the passwords page.
+        /// A new account made through the account service, signed in and on the passwords page once
+        /// it has loaded its list. The page is left first, so that it appears, and loads, anew.
         /// </summary>
         public async Task<string> SignUp(string password = "Secret-pass-1")
         {
             var email = $"user{Guid.NewGuid():N}@example.com";
             await CloseModals();
-            await Service<AccountService>().Register(email, password);
-            Service<SettingsService>().IsRegisteredUser = true;
-            MessagingCenter.Send(Application.Current, "UpdateMasterPageLogin", email);
-            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = "Passwords", TargetType = typeof(PasswordsPage) });
-            Phone.WaitForPage<PasswordsPage>();
+            Show(typeof(EmptyPage));
+            Phone.WaitForPage<EmptyPage>();
+            var passwords = Service<PasswordsViewModel>();
+            var loading = false;
+            PropertyChangedEventHandler onBusy = (sender, e) => loading |= e.PropertyName == nameof(passwords.IsBusy) && passwords.IsBusy;
+            passwords.PropertyChanged += onBusy;
+            try
+            {
+                await Service<AccountService>().Register(email, password);
+                Service<SettingsService>().IsRegisteredUser = true;
+                MessagingCenter.Send(Application.Current, "UpdateMasterPageLogin", email);
+                Show(typeof(PasswordsPage));
+                Phone.WaitForPage<PasswordsPage>();
+                var end = DateTime.UtcNow.AddSeconds(2);
+                WaitUntil(() => loading ? !passwords.IsBusy : DateTime.UtcNow > end, "the passwords page to load");
+            }
+            finally
+            {
+                passwords.PropertyChanged -= onBusy;
+            }
             return email;
         }
+
+        /// <summary>
+        /// Shows the page as the detail of the main page, as the pages ask for it.
+        /// </summary>
+        public static void Show(Type page) =>
+            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = page.Name, TargetType = page });
+
+        /// <summary>
+        /// Taps the item of the main page's menu with this title.
+        /// </summary>
+        public void ChooseInMenu(string title)
+        {
+            var main = Service<MainPage>();
+            Descendants(main.Flyout).OfType<ListView>().Single().SelectedItem = main.MenuItems.Single(item => item.Title == title);
+        }
+
+        public static IEnumerable<Element> Descendants(Element element) =>
+            new[] { element }.Concat(((IElementController)element).LogicalChildren.ToArray().SelectMany(Descendants));
+
+        /// <summary>
+        /// Clicks the button with this text, as a finger does.
+        /// </summary>
+        public static void Click(Element root, string text) =>
+            ((IButtonController)Descendants(root).OfType<Button>().First(button => button.Text == text)).SendClicked();
 
         public static void WaitUntil(Func<bool> condition, string what, int seconds = 10)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition())
+            while (!Holds(condition))
             {
                 if (DateTime.UtcNow > end)
                     throw new TimeoutException("Waited in vain for " + what + "; on top: " + Phone.Describe(Phone.TopPage));
                 Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// The pages fill their lists on worker threads, so a look that meets a change in progress
+        /// counts as not yet.
+        /// </summary>
+        private static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (Exception e) when (e is InvalidOperationException || e is ArgumentOutOfRangeException)
+            {
+                return false;
             }
         }
 

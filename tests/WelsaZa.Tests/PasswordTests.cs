@@ -38,8 +38,8 @@ namespace WelsaZa.Tests
             Assert.Equal(new[] { AppResources.add_new, "Mail box", "Shop" }, TileTitles(page.PasswordsTileViewControl).OrderBy(t => t != AppResources.add_new).ThenBy(t => t));
             Assert.Equal(2, fixture.Service<MainPage>().MenuItems.First(i => i.Title == "Passwords").CounterValue);
 
-            Find<SearchBar>(page).Text = "mail";
-            WaitUntil(() => !TileTitles(page.PasswordsTileViewControl).Contains("Shop"), "the search to leave out Shop");
+            AppFixture.Descendants(page).OfType<SearchBar>().First().Text = "mail";
+            AppFixture.WaitUntil(() => !TileTitles(page.PasswordsTileViewControl).Contains("Shop"), "the search to leave out Shop");
             Assert.Equal(new[] { AppResources.add_new, "Mail box" }, TileTitles(page.PasswordsTileViewControl));
         }
 
@@ -145,7 +145,7 @@ namespace WelsaZa.Tests
 
             Phone.WaitForPage<PasswordsPage>();
             Assert.Equal(AppResources.confirm_to_delete_password + " \"Mail box\"", PhoneDialogs.LastAlert.Message);
-            WaitUntil(() => !TileTitles(page.PasswordsTileViewControl).Contains("Mail box"), "the Mail box tile to go");
+            AppFixture.WaitUntil(() => !TileTitles(page.PasswordsTileViewControl).Contains("Mail box"), "the Mail box tile to go");
             WaitForTiles(page, "Shop");
             Assert.Equal(1, fixture.Service<MainPage>().MenuItems.First(i => i.Title == "Passwords").CounterValue);
             Assert.Equal("Shop", Assert.Single(await StoredPasswords()).Title);
@@ -181,7 +181,7 @@ namespace WelsaZa.Tests
 
             var browser = Choose<BrowserPage>(page, "Launch");
 
-            var webView = Find<WebView>(browser);
+            var webView = AppFixture.Descendants(browser).OfType<WebView>().First();
             AppFixture.WaitUntil(() => PhoneWebView.History(webView, out var current).ElementAtOrDefault(current) == mail.Url, "the browser to open " + mail.Url);
             Assert.Equal(1, Assert.Single(await StoredPasswords()).Cnt);
         }
@@ -227,7 +227,7 @@ namespace WelsaZa.Tests
             var generator = OpenGenerator();
             Choose(generator, letters: false, digits: true, symbols: true, capitals: false, length: 16);
 
-            await AfterLoad(() => { OpenFromMenu("Passwords"); return Task.CompletedTask; });
+            await AfterLoad(() => { fixture.ChooseInMenu("Passwords"); return Task.CompletedTask; });
             AppFixture.WaitUntil(() => { lock (fixture.State) return fixture.State.ItemsOf(user).ContainsKey(PasswordGeneratorSettingsEntry.DefaultGuid.ToString()); }, "the choices on the server");
             generator = OpenGenerator();
 
@@ -238,15 +238,13 @@ namespace WelsaZa.Tests
             new PasswordEntry { Guid = Guid.NewGuid(), Title = title, Url = url, Username = "someone", Password = title + "-pass" };
 
         /// <summary>
-        /// A new account holding the entries, on the passwords page with their tiles shown. The
-        /// page is left first, so that it appears, and loads, for the new account.
+        /// A new account holding the entries, on the passwords page with their tiles shown.
         /// </summary>
         private async Task<PasswordsPage> SignUpWith(params BaseEntry[] entries)
         {
-            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = "Empty", TargetType = typeof(EmptyPage) });
-            await fixture.CloseModals();
-            Phone.WaitForPage<EmptyPage>();
-            var page = await AfterLoad(() => fixture.SignUp());
+            await fixture.SignUp();
+            var page = Phone.WaitForPage<PasswordsPage>();
+            WaitForTiles(page);
             foreach (var entry in entries)
             {
                 if (entry is PasswordEntry passwordEntry)
@@ -295,7 +293,7 @@ namespace WelsaZa.Tests
         {
             Tap(page.PasswordsTileViewControl, AppResources.add_new);
             var sites = Phone.WaitForPage<PopularSitesPage>();
-            WaitUntil(() => TileTitles(sites.PopularSiteTileViewControl).Contains("Mail"), "the popular sites");
+            AppFixture.WaitUntil(() => TileTitles(sites.PopularSiteTileViewControl).Contains("Mail"), "the popular sites");
             Tap(sites.PopularSiteTileViewControl, siteTitle);
             return Phone.WaitForPage<PasswordPage>();
         }
@@ -306,7 +304,7 @@ namespace WelsaZa.Tests
         private List<string> OpenMenu(PasswordsPage page, PasswordEntry entry)
         {
             Tap(page.PasswordsTileViewControl, entry.Title);
-            WaitUntil(() => Passwords.SlidingPanelMenuItems.FirstOrDefault()?.PasswordEntry.Guid == entry.Guid
+            AppFixture.WaitUntil(() => Passwords.SlidingPanelMenuItems.FirstOrDefault()?.PasswordEntry.Guid == entry.Guid
                 && Phone.VisibleTexts(page).Contains("Row: Label: Launch"), "the menu of " + entry.Title);
             return Passwords.SlidingPanelMenuItems.Select(i => i.Title).ToList();
         }
@@ -318,12 +316,6 @@ namespace WelsaZa.Tests
         {
             Choose(page, item);
             return Phone.WaitForPage<T>();
-        }
-
-        private void OpenFromMenu(string title)
-        {
-            var mainPage = fixture.Service<MainPage>();
-            Find<ListView>(mainPage.Flyout).SelectedItem = mainPage.MenuItems.First(i => i.Title == title);
         }
 
         /// <summary>
@@ -347,7 +339,7 @@ namespace WelsaZa.Tests
                 }
             };
             generator.PropertyChanged += onChanged;
-            OpenFromMenu("Generate password");
+            fixture.ChooseInMenu("Generate password");
             Phone.WaitForPage<GenerateStrongPasswordPage>();
             AppFixture.WaitUntil(() => { lock (sync) return loaded != null && shown == (loaded.Letters, loaded.Digits, loaded.Symbols, loaded.Capitals, loaded.Length); }, "the generator's choices");
             generator.PropertyChanged -= onChanged;
@@ -375,15 +367,8 @@ namespace WelsaZa.Tests
         private static PasswordViewModel ViewModelOf(Page page) => (PasswordViewModel)page.BindingContext;
 
         private void WaitForTiles(PasswordsPage page, params string[] titles) =>
-            WaitUntil(() => !Passwords.IsBusy && TileTitles(page.PasswordsTileViewControl).Contains(AppResources.add_new)
+            AppFixture.WaitUntil(() => !Passwords.IsBusy && TileTitles(page.PasswordsTileViewControl).Contains(AppResources.add_new)
                 && titles.All(TileTitles(page.PasswordsTileViewControl).Contains), "the tiles " + string.Join(", ", titles));
-
-        /// <summary>
-        /// Waits as AppFixture.WaitUntil does; the page's lists are filled on worker threads, so a
-        /// look at them that meets a change in progress is taken as not yet.
-        /// </summary>
-        private static void WaitUntil(Func<bool> condition, string what) =>
-            AppFixture.WaitUntil(() => { try { return condition(); } catch (InvalidOperationException) { return false; } }, what);
 
         /// <summary>
         /// The titles of the tiles shown, row by row; the blank tiles that fill the last row are left out.
@@ -393,19 +378,14 @@ namespace WelsaZa.Tests
 
         private static List<ListRowItemContainer> Tiles(TileView_old tileView) =>
             ((ITemplatedItemsView<Cell>)tileView).TemplatedItems.OfType<ViewCell>()
-                .SelectMany(cell => Descendants(cell.View)).OfType<ListRowItemContainer>().ToList();
+                .SelectMany(cell => AppFixture.Descendants(cell.View)).OfType<ListRowItemContainer>().ToList();
 
-        private static string TileTitle(ListRowItemContainer tile) => Descendants(tile).OfType<Label>().First().Text;
+        private static string TileTitle(ListRowItemContainer tile) => AppFixture.Descendants(tile).OfType<Label>().First().Text;
 
         private static void Tap(TileView_old tileView, string title)
         {
             var tile = Tiles(tileView).First(t => TileTitle(t) == title);
             tile.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tile);
         }
-
-        private static T Find<T>(Element root) where T : Element => Descendants(root).OfType<T>().First();
-
-        private static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Descendants));
     }
 }

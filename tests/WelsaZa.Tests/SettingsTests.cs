@@ -183,7 +183,7 @@ namespace WelsaZa.Tests
             var oneClick = !viewModel.OneClickLogin;
             viewModel.OneClickLogin = oneClick;
             var accessibilityPage = Phone.WaitForPage<AccessibilitySettingsPage>();
-            FindButton(accessibilityPage, "Open device settings").SendClicked();
+            AppFixture.Click(accessibilityPage, "Open device settings");
 
             Assert.Equal(oneClick, Storage.OneClickLogin);
             Assert.Equal(opened + 1, Phone.Platform.SettingsOpenedCount);
@@ -195,8 +195,8 @@ namespace WelsaZa.Tests
             await fixture.SignUp(Password);
             var page = OpenSettings();
 
-            FindButton(page, "Help").SendClicked();
-            FindButton(page, "About").SendClicked();
+            AppFixture.Click(page, "Help");
+            AppFixture.Click(page, "About");
 
             var opened = Launcher.Opened.TakeLast(2).Select(uri => uri.ToString());
             Assert.Equal(new[]
@@ -212,7 +212,7 @@ namespace WelsaZa.Tests
             await fixture.SignUp(Password);
             Store(false, 5);
             OpenSettings();
-            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = "Passwords", TargetType = typeof(PasswordsPage) });
+            AppFixture.Show(typeof(PasswordsPage));
             Phone.WaitForPage<PasswordsPage>();
 
             Store(true, 15);
@@ -238,7 +238,7 @@ namespace WelsaZa.Tests
 
         private static SettingsPage OpenSettings()
         {
-            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = "Settings", TargetType = typeof(SettingsPage) });
+            AppFixture.Show(typeof(SettingsPage));
             return Phone.WaitForPage<SettingsPage>();
         }
 
@@ -291,14 +291,9 @@ namespace WelsaZa.Tests
         {
             foreach (var digit in pin.Select(d => d.ToString()))
             {
-                AppFixture.WaitUntil(() => FindButton(page, digit) != null, "the PIN keypad");
-                FindButton(page, digit).SendClicked();
+                AppFixture.WaitUntil(() => AppFixture.Descendants(page).OfType<Button>().Any(button => button.Text == digit), "the PIN keypad");
+                AppFixture.Click(page, digit);
             }
         }
-
-        private static Button FindButton(Element element, string text) =>
-            element is Button button && button.Text == text
-                ? button
-                : ((IElementController)element).LogicalChildren.Select(child => FindButton(child, text)).FirstOrDefault(found => found != null);
     }
 }

@@ -231,7 +231,7 @@ namespace WelsaZa.Tests
             var menu = Passwords.SlidingPanelMenuItems;
             var before = menu.Count > 0 ? menu[0].PasswordEntry : null;
             var tile = ((ITemplatedItemsView<Cell>)page.PasswordsTileViewControl).TemplatedItems.OfType<ViewCell>()
-                .SelectMany(c => Within(c.View)).OfType<ListRowItemContainer>().First(t => t.Guid == guid);
+                .SelectMany(c => AppFixture.Descendants(c.View)).OfType<ListRowItemContainer>().First(t => t.Guid == guid);
             ((TapGestureRecognizer)tile.GestureRecognizers.Single()).SendTapped(tile);
             string[] titles = null;
             AppFixture.WaitUntil(() =>
@@ -250,9 +250,6 @@ namespace WelsaZa.Tests
             }, "the menu of the password");
             return titles;
         }
-
-        private static IEnumerable<Element> Within(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(Within));
 
         private void ChooseInMenu(string title)
         {

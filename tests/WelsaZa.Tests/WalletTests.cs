@@ -147,8 +147,7 @@ namespace WelsaZa.Tests
 
         private WalletPage OpenWallet(string tab, RowItemType addTile)
         {
-            var menu = fixture.Service<MainPage>().MenuItems.First(i => i.Title == "Wallet");
-            MessagingCenter.Send(Application.Current, "SelectMenuListItem", menu);
+            fixture.ChooseInMenu("Wallet");
             var wallet = Phone.WaitForPage<WalletPage>();
             var vm = (WalletViewModel)wallet.BindingContext;
             var tabButton = FindView<Button>(wallet, b => b.Text == tab);
@@ -203,7 +202,7 @@ namespace WelsaZa.Tests
                     return false;
                 }
                 var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-                var tile = cells.OfType<ViewCell>().SelectMany(c => Descendants(c.View)).OfType<ListRowItemContainer>().FirstOrDefault(c => c.Guid == item.Guid);
+                var tile = cells.OfType<ViewCell>().SelectMany(c => AppFixture.Descendants(c.View)).OfType<ListRowItemContainer>().FirstOrDefault(c => c.Guid == item.Guid);
                 if (tile == null)
                     return false;
                 tile.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tile);
@@ -239,7 +238,7 @@ namespace WelsaZa.Tests
 
         private static void Pick(Page page, string label, int index, string item)
         {
-            var picker = Descendants(page).SkipWhile(e => !(e is Label l && l.Text == label)).OfType<Picker>().ElementAt(index);
+            var picker = AppFixture.Descendants(page).SkipWhile(e => !(e is Label l && l.Text == label)).OfType<Picker>().ElementAt(index);
             picker.SelectedIndex = picker.Items.IndexOf(item);
         }
 
@@ -247,17 +246,9 @@ namespace WelsaZa.Tests
         /// The entry that follows the label with the given text, as the user finds it on the form.
         /// </summary>
         private static Entry EntryAfter(Page page, string label) =>
-            Descendants(page).SkipWhile(e => !(e is Label l && l.Text == label)).OfType<Entry>().First();
+            AppFixture.Descendants(page).SkipWhile(e => !(e is Label l && l.Text == label)).OfType<Entry>().First();
 
         private static T FindView<T>(Element root, Func<T, bool> match) where T : Element =>
-            Descendants(root).OfType<T>().First(match);
-
-        private static IEnumerable<Element> Descendants(Element root)
-        {
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren.ToArray())
-                foreach (var element in Descendants(child))
-                    yield return element;
-        }
+            AppFixture.Descendants(root).OfType<T>().First(match);
     }
 }

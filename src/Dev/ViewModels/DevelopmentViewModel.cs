@@ -18,6 +18,7 @@ namespace WelsaZa.Dev.ViewModels
     public class DevelopmentViewModel : BaseViewModel
     {
         private string password = string.Empty;
+        private int entriesCount = 10;
 
         public ObservableCollection<BSPMenuItem> BSPMenuItems { get; } = new ObservableCollection<BSPMenuItem>();
 
@@ -32,6 +33,35 @@ namespace WelsaZa.Dev.ViewModels
             {
                 if (Equals(password, value)) return;
                 password = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// How many entries each of the Create commands makes; the service's default is 10.
+        /// </summary>
+        public int EntriesCount
+        {
+            get => entriesCount;
+            set
+            {
+                if (Equals(entriesCount, value)) return;
+                entriesCount = value;
+                OnPropertyChanged();
+            }
+        }
+
+        /// <summary>
+        /// The stored switch of the login cache: while it is on, LoginAndGetDataCommand replays the
+        /// salt and the data of the first load instead of asking the server again.
+        /// </summary>
+        public bool DevCacheEnabled
+        {
+            get => StorageService.DevCacheEnabled;
+            set
+            {
+                if (DevCacheEnabled == value) return;
+                StorageService.DevCacheEnabled = value;
                 OnPropertyChanged();
             }
         }
@@ -53,6 +83,7 @@ namespace WelsaZa.Dev.ViewModels
 
         private DevelopmentService DevelopmentService { get; } = Locator.Current.GetService<DevelopmentService>();
         private DialogsService DialogsService { get; } = Locator.Current.GetService<DialogsService>();
+        private StorageService StorageService { get; } = Locator.Current.GetService<StorageService>();
 
         /// <summary>
         /// ctor
@@ -60,10 +91,9 @@ namespace WelsaZa.Dev.ViewModels
         public DevelopmentViewModel()
         {
             LoginAndGetDataCommand = new Command(async () => await ExecuteLoginAndGetDataCommand().ConfigureAwait(true));
-            // The test entries are created in the service's default count.
-            CreatePasswordsCommand = new Command(async () => await DevelopmentService.CreatePasswords().ConfigureAwait(true));
-            CreateCreditCardsCommand = new Command(async () => await DevelopmentService.CreateCreditCards().ConfigureAwait(true));
-            CreatePersonalIDsCommand = new Command(async () => await DevelopmentService.CreatePersonalIDs().ConfigureAwait(true));
+            CreatePasswordsCommand = new Command(async () => await DevelopmentService.CreatePasswords(EntriesCount).ConfigureAwait(true));
+            CreateCreditCardsCommand = new Command(async () => await DevelopmentService.CreateCreditCards(EntriesCount).ConfigureAwait(true));
+            CreatePersonalIDsCommand = new Command(async () => await DevelopmentService.CreatePersonalIDs(EntriesCount).ConfigureAwait(true));
             GoToPasswordPageCommand = new Command(async () => await DevelopmentService.GoToPasswordPage().ConfigureAwait(true));
             GoToWalletPageCommand = new Command(async () => await DevelopmentService.GoToWalletPage().ConfigureAwait(true));
             GoToBrowserPageCommand = new Command(async () => await DevelopmentService.GoToBrowserPage().ConfigureAwait(true));
