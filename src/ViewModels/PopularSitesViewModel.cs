@@ -17,8 +17,6 @@ namespace WelsaZa.ViewModels
     {
         private Command loadItemsCommand;
         private int rowItemsCount;
-        private DataService dataService;
-        private TileItemsService tileItemsService;
         private RowItemsService rowItemsService;
         private DialogsService dialogsService;
         private ObservableCollection<ListRow> popularSitesListRows = new ObservableCollection<ListRow>();
@@ -38,14 +36,16 @@ namespace WelsaZa.ViewModels
             }
         }
 
+        /// <summary>
+        /// Takes the same services as the other tile lists; the sites need only the row items and
+        /// the dialogs.
+        /// </summary>
         public PopularSitesViewModel(
             DataService dataService,
             TileItemsService tileItemsService,
             RowItemsService rowItemsService,
             DialogsService dialogsService)
         {
-            this.DataService = dataService;
-            this.TileItemsService = tileItemsService;
             this.RowItemsService = rowItemsService;
             this.DialogsService = dialogsService;
             this.LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommand().ConfigureAwait(true));
@@ -105,36 +105,6 @@ namespace WelsaZa.ViewModels
 
 
         #region Properties
-
-        private DataService DataService
-        {
-            get => dataService;
-            set
-            {
-                if (Equals(dataService, value))
-                {
-                    return;
-                }
-
-                this.dataService = value;
-                OnPropertyChanged();
-            }
-        }
-
-        private TileItemsService TileItemsService
-        {
-            get => tileItemsService;
-            set
-            {
-                if (Equals(tileItemsService, value))
-                {
-                    return;
-                }
-
-                this.tileItemsService = value;
-                OnPropertyChanged();
-            }
-        }
 
         private RowItemsService RowItemsService
         {
