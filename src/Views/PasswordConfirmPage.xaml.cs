@@ -96,7 +96,7 @@ namespace WelsaZa.Views
             MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = "Passwords", TargetType = typeof(PasswordsPage) });
             await Application.Current.MainPage.Navigation.PopToRootAsync().ConfigureAwait(true);
         }
-        public async Task ExecuteCancelCommand() => await Navigation.PopAsync().ConfigureAwait(true);
+        public async Task ExecuteCancelCommand() => await Navigation.PopModalAsync().ConfigureAwait(true);
 
         async void OnPasswordEntryTextChanged(object sender, TextChangedEventArgs e)
             => await Task.CompletedTask.ConfigureAwait(true);

@@ -2,6 +2,8 @@
 // before the app starts, and the screen does what the renderers do for the page on top: it marks
 // the page and its views as rendered, lays the page out on a 360 x 640 screen and sends it
 // Appearing, and Disappearing to the page it covers. It also reads a page's visible texts.
+// It has one main thread, as a phone has: whatever touches the views (the screen, the frame
+// clock, BeginInvokeOnMainThread, a user's touch through OnMainThread) runs one at a time.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +40,67 @@ namespace WelsaZa.Platform.Stubs
         /// The page on top, brought on the screen first if it has just changed.
         /// </summary>
         public static Page TopPage => Refresh();
+
+        /// <summary>
+        /// Whether this thread is running as the phone's main thread now.
+        /// </summary>
+        public static bool IsMainThread => Monitor.IsEntered(sync);
+
+        /// <summary>
+        /// Runs the action as the phone's main thread: once no other thread does, and with the
+        /// awaits of the code it starts continuing there too, as on the UI thread of a phone.
+        /// </summary>
+        public static void OnMainThread(Action action)
+        {
+            var context = SynchronizationContext.Current;
+            OnMainThread(context as MainThreadContext ?? new MainThreadContext(context), action);
+        }
+
+        public static T OnMainThread<T>(Func<T> function)
+        {
+            T result = default;
+            OnMainThread(() => { result = function(); });
+            return result;
+        }
+
+        /// <summary>
+        /// Whether no async work started on the main thread (an event handler or a command, say)
+        /// is still going on.
+        /// </summary>
+        public static bool IsIdle => Volatile.Read(ref MainThreadContext.Running) == 0;
+
+        /// <summary>
+        /// Waits for the interval. On the main thread the main thread's other work runs meanwhile,
+        /// so what is waited for can come.
+        /// </summary>
+        public static void Sleep(TimeSpan interval)
+        {
+            if (IsMainThread)
+            {
+                Monitor.Wait(sync, interval);
+            }
+            else
+            {
+                Thread.Sleep(interval);
+            }
+        }
+
+        static void OnMainThread(MainThreadContext context, Action action)
+        {
+            lock (sync)
+            {
+                var previous = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(context);
+                try
+                {
+                    action();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(previous);
+                }
+            }
+        }
 
         /// <summary>
         /// Sets up the platform once: platform services and the screen's size, the system resources
@@ -141,7 +204,7 @@ namespace WelsaZa.Platform.Stubs
         /// </summary>
         public static Page Refresh()
         {
-            lock (sync)
+            return OnMainThread(() =>
             {
                 var top = FindTopPage();
                 if (ReferenceEquals(top, shown))
@@ -172,7 +235,7 @@ namespace WelsaZa.Platform.Stubs
                     }
                 }
                 return top;
-            }
+            });
         }
 
         /// <summary>
@@ -198,7 +261,7 @@ namespace WelsaZa.Platform.Stubs
                 {
                     throw new TimeoutException($"{pageType.Name} did not come on top within {timeout.TotalSeconds} s; on top: {top?.GetType().Name ?? "nothing"}");
                 }
-                Thread.Sleep(RefreshInterval);
+                Sleep(RefreshInterval);
             }
         }
 
@@ -451,6 +514,52 @@ namespace WelsaZa.Platform.Stubs
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// The main thread's SynchronizationContext: what was awaited there goes on there. The work
+        /// is handed on through the context it came from (a test's, which keeps track of it and
+        /// reports what it throws), else through the thread pool.
+        /// </summary>
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            public static int Running;
+
+            readonly SynchronizationContext outer;
+
+            public MainThreadContext(SynchronizationContext outer)
+            {
+                this.outer = outer;
+            }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                SendOrPostCallback run = s => OnMainThread(this, () => callback(s));
+                if (outer != null)
+                {
+                    outer.Post(run, state);
+                }
+                else
+                {
+                    ThreadPool.QueueUserWorkItem(_ => run(state));
+                }
+            }
+
+            public override void Send(SendOrPostCallback callback, object state) => OnMainThread(this, () => callback(state));
+
+            public override void OperationStarted()
+            {
+                Interlocked.Increment(ref Running);
+                outer?.OperationStarted();
+            }
+
+            public override void OperationCompleted()
+            {
+                Interlocked.Decrement(ref Running);
+                outer?.OperationCompleted();
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
         }
 
         static string Placeholder(string placeholder) => string.IsNullOrEmpty(placeholder) ? null : $"({placeholder})";

@@ -1,6 +1,7 @@
 // Stand-in for the platform services that Xamarin.Forms.Forms.Init() installs on a phone
-// (Device.PlatformServices, Device.Info): main-thread calls run inline, a ticker drives animations,
-// timers and sizes come from this process, and views measure as on a 360 x 640 phone screen.
+// (Device.PlatformServices, Device.Info): main-thread calls run at once on the phone's main thread
+// (see Phone.OnMainThread), a ticker drives animations there, timers and sizes come from this
+// process, and views measure as on a 360 x 640 phone screen.
 using System;
 using System.IO;
 using System.Linq;
@@ -25,9 +26,10 @@ namespace WelsaZa.Platform.Stubs
         public string UserStoreFolder { get; set; }
 
         /// <summary>
-        /// There is no UI thread here: every thread may touch the views.
+        /// Off the phone's main thread, Xamarin.Forms hands what touches the views (bindings, list
+        /// changes, animations, layout) to BeginInvokeOnMainThread, as on a phone.
         /// </summary>
-        public bool IsInvokeRequired => false;
+        public bool IsInvokeRequired => !Phone.IsMainThread;
 
         public string RuntimePlatform => Device.Android;
 
@@ -41,7 +43,7 @@ namespace WelsaZa.Platform.Stubs
             UserStoreFolder = userStoreFolder;
         }
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => Phone.OnMainThread(action);
 
         public Ticker CreateTicker() => new PhoneTicker();
 
@@ -102,15 +104,15 @@ namespace WelsaZa.Platform.Stubs
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[platform] open {uri}");
 
         /// <summary>
-        /// Calls back every interval until the callback returns false; a call never overlaps the
-        /// one before it.
+        /// Calls back on the main thread every interval until the callback returns false; a call
+        /// never overlaps the one before it.
         /// </summary>
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
             timer = new Timer(_ =>
             {
-                if (callback())
+                if (Phone.OnMainThread(callback))
                 {
                     timer.Change(interval, Timeout.InfiniteTimeSpan);
                 }
@@ -222,11 +224,11 @@ namespace WelsaZa.Platform.Stubs
     }
 
     /// <summary>
-    /// The display's frame clock: while animations run it signals them about every 16 ms.
+    /// The display's frame clock: while animations run it signals them about every 16 ms, on the
+    /// main thread.
     /// </summary>
     public class PhoneTicker : Ticker
     {
-        readonly object sync = new object();
         Timer timer;
         volatile bool enabled;
 
@@ -251,10 +253,7 @@ namespace WelsaZa.Platform.Stubs
             {
                 return;
             }
-            lock (sync)
-            {
-                SendSignals();
-            }
+            Phone.OnMainThread(() => SendSignals());
             if (enabled)
             {
                 timer.Change(16, Timeout.Infinite);

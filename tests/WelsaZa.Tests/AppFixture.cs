@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Microsoft.AspNetCore.Builder;
@@ -55,21 +54,34 @@ namespace WelsaZa.Tests
         public T Service<T>() => Locator.Current.GetService<T>();
 
         /// <summary>
-        /// Closes what is open and starts the app again, as a launch with the storage as it is now.
+        /// Closes what is open and starts the app again, as a launch with the storage as it is now,
+        /// once what the app was doing has ended.
         /// </summary>
         public async Task<Page> Restart()
         {
             await CloseModals();
+            WaitUntilIdle();
             App.SendStart();
             return Phone.TopPage;
         }
 
+        /// <summary>
+        /// Leaves the app on the main page with nothing over it: modal pages closed, the pushed
+        /// pages popped, the menu closed with no item chosen. So a test that failed half-way leaves
+        /// no page or choice behind for the next.
+        /// </summary>
         public async Task CloseModals()
         {
             var navigation = Application.Current.MainPage.Navigation;
-            while (navigation.ModalStack.Count > 0)
-                await navigation.PopModalAsync(false);
-            await navigation.PopToRootAsync(false);
+            while (Phone.OnMainThread(() => navigation.ModalStack.Count) > 0)
+                await Phone.OnMainThread(() => navigation.PopModalAsync(false));
+            await Phone.OnMainThread(() => navigation.PopToRootAsync(false));
+            Phone.OnMainThread(() =>
+            {
+                var main = Service<MainPage>();
+                main.IsPresented = false;
+                Descendants(main.Flyout).OfType<ListView>().Single().SelectedItem = null;
+            });
         }
 
         /// <summary>
@@ -82,6 +94,7 @@ namespace WelsaZa.Tests
             await CloseModals();
             Show(typeof(EmptyPage));
             Phone.WaitForPage<EmptyPage>();
+            WaitUntilIdle();
             var passwords = Service<PasswordsViewModel>();
             var loading = false;
             PropertyChangedEventHandler onBusy = (sender, e) => loading |= e.PropertyName == nameof(passwords.IsBusy) && passwords.IsBusy;
@@ -106,17 +119,17 @@ namespace WelsaZa.Tests
         /// <summary>
         /// Shows the page as the detail of the main page, as the pages ask for it.
         /// </summary>
-        public static void Show(Type page) =>
-            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = page.Name, TargetType = page });
+        public static void Show(Type page) => Phone.OnMainThread(() =>
+            MessagingCenter.Send(Application.Current, "SelectMenuListItem", new MenuListItem { Title = page.Name, TargetType = page }));
 
         /// <summary>
         /// Taps the item of the main page's menu with this title.
         /// </summary>
-        public void ChooseInMenu(string title)
+        public void ChooseInMenu(string title) => Phone.OnMainThread(() =>
         {
             var main = Service<MainPage>();
             Descendants(main.Flyout).OfType<ListView>().Single().SelectedItem = main.MenuItems.Single(item => item.Title == title);
-        }
+        });
 
         public static IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.ToArray().SelectMany(Descendants));
@@ -124,8 +137,15 @@ namespace WelsaZa.Tests
         /// <summary>
         /// Clicks the button with this text, as a finger does.
         /// </summary>
-        public static void Click(Element root, string text) =>
-            ((IButtonController)Descendants(root).OfType<Button>().First(button => button.Text == text)).SendClicked();
+        public static void Click(Element root, string text) => Phone.OnMainThread(() =>
+            ((IButtonController)Descendants(root).OfType<Button>().First(button => button.Text == text)).SendClicked());
+
+        /// <summary>
+        /// Waits until what the pages started on the main thread (a list's load, the check for
+        /// passwords shared with the user after it) has ended, so that it does not meet the next
+        /// account or launch, such as settings cleared while it reads them.
+        /// </summary>
+        public static void WaitUntilIdle() => WaitUntil(() => Phone.IsIdle, "the app to finish what it was doing");
 
         public static void WaitUntil(Func<bool> condition, string what, int seconds = 10)
         {
@@ -134,19 +154,19 @@ namespace WelsaZa.Tests
             {
                 if (DateTime.UtcNow > end)
                     throw new TimeoutException("Waited in vain for " + what + "; on top: " + Phone.Describe(Phone.TopPage));
-                Thread.Sleep(20);
+                Phone.Sleep(TimeSpan.FromMilliseconds(20));
             }
         }
 
         /// <summary>
-        /// The pages fill their lists on worker threads, so a look that meets a change in progress
-        /// counts as not yet.
+        /// Looks as the screen does, on the main thread. The pages fill their lists on worker
+        /// threads, so a look that meets a change in progress counts as not yet.
         /// </summary>
         private static bool Holds(Func<bool> condition)
         {
             try
             {
-                return condition();
+                return Phone.OnMainThread(condition);
             }
             catch (Exception e) when (e is InvalidOperationException || e is ArgumentOutOfRangeException)
             {

@@ -79,7 +79,7 @@ namespace WelsaZa.Tests
             await page.ViewModel.OpenUrl("https://second.example.org/");
             WaitForSheet(page, "second.example.org");
 
-            Assert.True(Application.Current.MainPage.SendBackButtonPressed());
+            Assert.True(Phone.OnMainThread(() => Application.Current.MainPage.SendBackButtonPressed()));
 
             WaitForSheet(page, "first.example.org");
             Assert.Equal("alice", Assert.Single(page.ViewModel.BSPMenuItems).OpenData);
@@ -250,14 +250,14 @@ namespace WelsaZa.Tests
 
         /// <summary>
         /// Waits until the sheet has finished with the site: it lists the logins, its loading and
-        /// "none" layouts hidden, or it has faded in that there are none.
+        /// "none" layouts hidden, or it has faded out its loading and faded in that there are none.
         /// </summary>
         private static void WaitForSheet(BrowserPage page, string host)
         {
             var loading = page.FindByName<View>("LoadingStackLayout");
             var none = page.FindByName<View>("NotFoundStackLayout");
             AppFixture.WaitUntil(() => Phone.VisibleTexts(page).Contains("Label: " + host)
-                && ((!loading.IsVisible && !none.IsVisible) || (none.IsVisible && none.Opacity > 0.99)), "the sheet of " + host);
+                && ((!loading.IsVisible && !none.IsVisible) || (none.IsVisible && none.Opacity > 0.99 && loading.Opacity < 0.01)), "the sheet of " + host);
         }
 
         private static void Select(BrowserPage page, BSPMenuItem item) =>
