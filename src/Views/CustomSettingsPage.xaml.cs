@@ -72,6 +72,7 @@ namespace WelsaZa.Views
 
         private void OnSendFeedbackClick(object sender, EventArgs args)
         {
+            Launcher.OpenAsync(new Uri(PlatformConstants.Feedback));
         }
 
         private void OnScreenshotsBlockingSwitchToggled(object sender, ToggledEventArgs e)

@@ -82,11 +82,12 @@ namespace WelsaZa.Views
 
         /// <summary>
         /// Keeps RowItemsCount in step with the number of rows the tile view reports after each
-        /// reconfigure.
+        /// reconfigure, then loads the rows.
         /// </summary>
         private void OnReconfigureUpdateComplete(int rowItemsCount)
         {
             ViewModel.RowItemsCount = rowItemsCount;
+            ViewModel.LoadItemsCommand.Execute(null);
         }
         
         private async void OnWalletItemTapped(Guid itemGuid)

@@ -1,5 +1,5 @@
 // Stand-in for the app's backend API server (the real one is not available): an ASP.NET Core minimal API
-// with in-memory state that implements every endpoint the client calls (see gaps/server.md §4).
+// with in-memory state that implements every endpoint the client calls.
 // Every request is a POST of the client object's JSON; every logical answer is HTTP 200 with OK true/false.
 
 using System.Security.Cryptography;

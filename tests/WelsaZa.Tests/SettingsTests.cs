@@ -197,12 +197,14 @@ namespace WelsaZa.Tests
 
             AppFixture.Click(page, "Help");
             AppFixture.Click(page, "About");
+            AppFixture.Click(page, "Send feedback");
 
-            var opened = Launcher.Opened.TakeLast(2).Select(uri => uri.ToString());
+            var opened = Launcher.Opened.TakeLast(3).Select(uri => uri.ToString());
             Assert.Equal(new[]
             {
                 PlatformConstants.Help + CultureInfo.CurrentCulture.TwoLetterISOLanguageName,
                 PlatformConstants.Support,
+                PlatformConstants.Feedback,
             }, opened);
         }
 
