@@ -79,8 +79,8 @@ namespace WelsaZa.Controls
         private static DateTime defaultDateTime = new DateTime(1900, 1, 1);
 
         public static readonly BindableProperty NullableDateProperty =
-            BindableProperty.Create<CustomDatePicker, DateTime?>(p => p.NullableDate, null, BindingMode.OneWay, null,
-                null, null, null, null);
+            BindableProperty.Create<CustomDatePicker, DateTime?>(p => p.NullableDate, null, BindingMode.TwoWay, null,
+                (bindable, oldValue, newValue) => ((CustomDatePicker) bindable).UpdateDate(), null, null, null);
 
         public DateTime? NullableDate
         {
@@ -106,7 +106,7 @@ namespace WelsaZa.Controls
         private void UpdateDate()
         {
             // When there is no value or Date still equals the marker, the field shows the "..."
-            // placeholder and the current Format is saved.
+            // placeholder and the Format it replaces is saved, once.
             if (NullableDate.HasValue && this.Date != defaultDateTime)
             {
                 if (_format != null)
@@ -119,7 +119,7 @@ namespace WelsaZa.Controls
             }
             else
             {
-                _format = this.Format;
+                _format = _format ?? this.Format;
                 this.Format = "...";
             }
         }

@@ -54,6 +54,11 @@ namespace WelsaZa.Controls
             }
         }
 
+        /// <summary>
+        /// The tile width given at the start; every layout grows the tiles from it.
+        /// </summary>
+        private int startRowItemWidth;
+
         public event Action<int> OnReconfigureUpdateComplete;
         public event Action<Guid> OnItemTapped;
 
@@ -82,12 +87,13 @@ namespace WelsaZa.Controls
                 if (Width > 0 && Math.Abs(Width - RowWidth) > 0)
                 {
                     RowWidth = Width;
+                    startRowItemWidth = startRowItemWidth == 0 ? RowItemWidth : startRowItemWidth;
 
-                    // Items per row: each tile takes RowItemWidth plus 10 of spacing, after 10 of
-                    // edge margin. With a width of 400 and RowItemWidth 100, (400 - 10) / 110
-                    // gives 3. This is integer division, so a width narrower than one tile gives
-                    // 0.
-                    var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (RowItemWidth + 10);
+                    // Items per row: each tile takes the starting RowItemWidth plus 10 of spacing,
+                    // after 10 of edge margin. With a width of 400 and RowItemWidth 100,
+                    // (400 - 10) / 110 gives 3. This is integer division, so a width narrower than
+                    // one tile gives 0.
+                    var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
                     RowItemsCount = calculatedRowItemsCount;
 
                     // A count of 0 skips the rest, which would otherwise divide by zero, so the
@@ -96,12 +102,11 @@ namespace WelsaZa.Controls
                     {                        
                         // Spare width is shared among the tiles. Continuing the example: (400 - 20
                         // - 330) / 3 is about 16.7, which rounds to 17, so each tile grows to 117.
-                        var overflowSize = (Width - 20 - ((RowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
+                        var overflowSize = (Width - 20 - ((startRowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
 
-                        // RowItemWidth is overwritten with the grown size, so the next resize
-                        // computes from the enlarged width rather than the starting one, and the
-                        // tile size can drift across repeated resizes.
-                        RowItemWidth = RowItemWidth + Convert.ToInt32(overflowSize);
+                        // RowItemWidth is set to the grown size, which the next resize computes
+                        // again from the starting width, so a width always gives the same tiles.
+                        RowItemWidth = startRowItemWidth + Convert.ToInt32(overflowSize);
 
                         // RowHeight and ItemTemplate are view properties, so they are set on the
                         // main thread. The calculation above runs on a pool thread.
@@ -127,15 +132,16 @@ namespace WelsaZa.Controls
                 if (pageWidth > 0 && Math.Abs(pageWidth - RowWidth) > 0)
                 {
                     RowWidth = pageWidth;
+                    startRowItemWidth = startRowItemWidth == 0 ? RowItemWidth : startRowItemWidth;
 
-                    var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (RowItemWidth + 10);
+                    var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
                     RowItemsCount = calculatedRowItemsCount;
 
                     if (RowItemsCount != 0)
                     {
-                        var overflowSize = (pageWidth - 20 - ((RowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
+                        var overflowSize = (pageWidth - 20 - ((startRowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
 
-                        RowItemWidth = RowItemWidth + Convert.ToInt32(overflowSize);
+                        RowItemWidth = startRowItemWidth + Convert.ToInt32(overflowSize);
 
                         Device.BeginInvokeOnMainThread(() =>
                         {

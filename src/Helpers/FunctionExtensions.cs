@@ -32,15 +32,19 @@ namespace WelsaZa.Helpers
                 }
 
                 alreadyCalled = true;
-                while (stack.Count > 0)
+                try
                 {
-                    var word = stack.Dequeue();
-                    await instance.Invoke(word.Item1, word.Item2);
+                    while (stack.Count > 0)
+                    {
+                        var word = stack.Dequeue();
+                        await instance.Invoke(word.Item1, word.Item2);
+                    }
                 }
-
-                // Reset only on normal completion; if the invoked function throws, the flag stays
-                // set and later calls just queue and return.
-                alreadyCalled = false;
+                finally
+                {
+                    // In finally so a throwing call still lets later calls run.
+                    alreadyCalled = false;
+                }
             };
         } 
         /// <summary>
@@ -61,12 +65,17 @@ namespace WelsaZa.Helpers
                 }
 
                 alreadyCalled = true;
-                while (stack.Count > 0)
+                try
                 {
-                    await instance.Invoke(stack.Dequeue());
+                    while (stack.Count > 0)
+                    {
+                        await instance.Invoke(stack.Dequeue());
+                    }
                 }
-
-                alreadyCalled = false;
+                finally
+                {
+                    alreadyCalled = false;
+                }
             };
         }
         /// <summary>

@@ -20,8 +20,9 @@ namespace WelsaZa.Localization
             }
 
             // Replaces the App-Title placeholder in the looked-up resource string with the
-            // platform title, so one resource text works for every platform build.
-            return AppResources.ResourceManager.GetString(Text).Replace("{{App-Title}}", PlatformConstants.Title);
+            // platform title, so one resource text works for every platform build. A key absent
+            // from the resources yields null too.
+            return AppResources.ResourceManager.GetString(Text)?.Replace("{{App-Title}}", PlatformConstants.Title);
         }
     }
 }

@@ -138,7 +138,7 @@ namespace WelsaZa.Services
         {
             get
             {
-                return TimeSpan.FromMilliseconds(Environment.TickCount);
+                return TimeSpan.FromSeconds((double)System.Diagnostics.Stopwatch.GetTimestamp() / System.Diagnostics.Stopwatch.Frequency);
             }
         }
     }

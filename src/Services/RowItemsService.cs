@@ -21,7 +21,10 @@ namespace WelsaZa.Services
 
         public void AddRowItem(Guid itemGuid, RowItem rowItem)
         {
-            RowItemsCache.Add(itemGuid, rowItem);
+            lock (RowItemsCache)
+            {
+                RowItemsCache.Add(itemGuid, rowItem);
+            }
         }
 
         /// <summary>
@@ -33,25 +36,28 @@ namespace WelsaZa.Services
         /// </summary>
         public void ComplementStub(List<RowItem> popularSiteItems, int rowItemsCount)
         {
-            if (popularSiteItems.Count == 0 || popularSiteItems.Count % rowItemsCount != 0)
+            lock (RowItemsCache)
             {
-                // Only reached when there is a remainder or the list is empty. The result is
-                // therefore between 1 and rowItemsCount.
-                var stubItemsCount = rowItemsCount - popularSiteItems.Count % rowItemsCount;
-                for (var i = 0; i < stubItemsCount; i++)
+                if (popularSiteItems.Count == 0 || popularSiteItems.Count % rowItemsCount != 0)
                 {
-                    var stubItem = new RowItem
+                    // Only reached when there is a remainder or the list is empty. The result is
+                    // therefore between 1 and rowItemsCount.
+                    var stubItemsCount = rowItemsCount - popularSiteItems.Count % rowItemsCount;
+                    for (var i = 0; i < stubItemsCount; i++)
                     {
-                        Title = "",
-                        ImageUrl = "",
-                        Visible = false,
-                        BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"],
-                        ItemType = RowItemType.Stub
-                    };
-                    popularSiteItems.Add(stubItem);
-                    // Stubs are cached too, so GetRowItemByGuid can resolve any tile the grid
-                    // shows. Each call creates new stubs with their own Guids.
-                    RowItemsCache.Add(stubItem.Guid, stubItem);
+                        var stubItem = new RowItem
+                        {
+                            Title = "",
+                            ImageUrl = "",
+                            Visible = false,
+                            BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"],
+                            ItemType = RowItemType.Stub
+                        };
+                        popularSiteItems.Add(stubItem);
+                        // Stubs are cached too, so GetRowItemByGuid can resolve any tile the grid
+                        // shows. Each call creates new stubs with their own Guids.
+                        RowItemsCache.Add(stubItem.Guid, stubItem);
+                    }
                 }
             }
         }
@@ -59,7 +65,10 @@ namespace WelsaZa.Services
         public RowItem GetRowItemByGuid(Guid guid)
         {
             // Returns null for an unknown Guid instead of throwing the way the indexer would.
-            return RowItemsCache.ContainsKey(guid) ? RowItemsCache[guid] : null;
+            lock (RowItemsCache)
+            {
+                return RowItemsCache.ContainsKey(guid) ? RowItemsCache[guid] : null;
+            }
         }
 
         /// <summary>
@@ -68,67 +77,70 @@ namespace WelsaZa.Services
         /// </summary>
         public async Task<List<RowItem>> GetPasswordRowItems(int rowItemsCount, string searchRequest = "")
         {
-            var passwordRowItems = new List<RowItem>();
-            if (string.IsNullOrEmpty(searchRequest))
+            lock (RowItemsCache)
             {
-                passwordRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.Password).ToList());
-            }
-            else
-            {
-                // The title match ignores case because both sides are lowered. An empty or null
-                // search skips filtering.
-                passwordRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.Password
-                && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
-            }
-
-            // Any other mode, including the empty string returned for an unset setting, leaves the
-            // items in cache enumeration order.
-            switch (SettingsService.PasswordSortMode)
-            {
-                case "Alphabetically":
-                    passwordRowItems = passwordRowItems.OrderBy(p => p.Title).ToList();
-                    break;
-
-                case "Most used":
-                    passwordRowItems = passwordRowItems.OrderByDescending(p => p.Cnt).ToList();
-                    break;
-
-                case "Recent used":
-                    passwordRowItems = passwordRowItems.OrderByDescending(p => p.LastUsed).ToList();
-                    break;
-
-                case "Data created":
-                    passwordRowItems = passwordRowItems.OrderByDescending(p => p.Created).ToList();
-                    break;
-            }
-
-            // Only one password add tile is ever created. Later calls reuse the cached one, so its
-            // Guid stays the same across rebuilds.
-            if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewItem))
-            {
-                var addRowItem = new RowItem
+                var passwordRowItems = new List<RowItem>();
+                if (string.IsNullOrEmpty(searchRequest))
                 {
-                    Title = AppResources.add_new,
-                    ImageUrl = "ic_add_item.png",
-                    IsAddItem = true,
-                    Visible = true,
-                    ItemType = RowItemType.AddNewItem
-                };
-                // Inserted after sorting so the add tile always stays in front, whatever the sort
-                // mode.
-                passwordRowItems.Insert(0, addRowItem);
-                RowItemsCache.Add(addRowItem.Guid, addRowItem);
-            }
-            else
-            {
-                passwordRowItems.Insert(0, RowItemsCache.Values
-                    .First(p => p.ItemType == RowItemType.AddNewItem));
-            }
+                    passwordRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.Password).ToList());
+                }
+                else
+                {
+                    // The title match ignores case because both sides are lowered. An empty or null
+                    // search skips filtering.
+                    passwordRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.Password
+                    && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
+                }
 
-            // The add tile counts toward the row length. Example: 4 passwords plus the add tile is
-            // 5, so with rowItemsCount 3 one stub is added.
-            ComplementStub(passwordRowItems, rowItemsCount);
-            return passwordRowItems;
+                // Any other mode, including the empty string returned for an unset setting, leaves the
+                // items in cache enumeration order.
+                switch (SettingsService.PasswordSortMode)
+                {
+                    case "Alphabetically":
+                        passwordRowItems = passwordRowItems.OrderBy(p => p.Title).ToList();
+                        break;
+
+                    case "Most used":
+                        passwordRowItems = passwordRowItems.OrderByDescending(p => p.Cnt).ToList();
+                        break;
+
+                    case "Recent used":
+                        passwordRowItems = passwordRowItems.OrderByDescending(p => p.LastUsed).ToList();
+                        break;
+
+                    case "Data created":
+                        passwordRowItems = passwordRowItems.OrderByDescending(p => p.Created).ToList();
+                        break;
+                }
+
+                // Only one password add tile is ever created. Later calls reuse the cached one, so its
+                // Guid stays the same across rebuilds.
+                if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewItem))
+                {
+                    var addRowItem = new RowItem
+                    {
+                        Title = AppResources.add_new,
+                        ImageUrl = "ic_add_item.png",
+                        IsAddItem = true,
+                        Visible = true,
+                        ItemType = RowItemType.AddNewItem
+                    };
+                    // Inserted after sorting so the add tile always stays in front, whatever the sort
+                    // mode.
+                    passwordRowItems.Insert(0, addRowItem);
+                    RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                }
+                else
+                {
+                    passwordRowItems.Insert(0, RowItemsCache.Values
+                        .First(p => p.ItemType == RowItemType.AddNewItem));
+                }
+
+                // The add tile counts toward the row length. Example: 4 passwords plus the add tile is
+                // 5, so with rowItemsCount 3 one stub is added.
+                ComplementStub(passwordRowItems, rowItemsCount);
+                return passwordRowItems;
+            }
         }
 
         /// <summary>
@@ -139,44 +151,47 @@ namespace WelsaZa.Services
         {
             return await Task.Factory.StartNew(() =>
             {
-                var cardRowItems = new List<RowItem>();
-                // The add-card tile appears only when not searching. Search results contain
-                // matching cards and stubs only.
-                if (string.IsNullOrEmpty(searchRequest))
+                lock (RowItemsCache)
                 {
-                    if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewCreditCard))
+                    var cardRowItems = new List<RowItem>();
+                    // The add-card tile appears only when not searching. Search results contain
+                    // matching cards and stubs only.
+                    if (string.IsNullOrEmpty(searchRequest))
                     {
-                        var addRowItem = new RowItem
+                        if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewCreditCard))
                         {
-                            Title = AppResources.add_new,
-                            ImageUrl = "ic_add_item.png",
-                            IsAddItem = true,
-                            Visible = true,
-                            ItemType = RowItemType.AddNewCreditCard
-                        };
-                        cardRowItems.Add(addRowItem);
-                        RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                            var addRowItem = new RowItem
+                            {
+                                Title = AppResources.add_new,
+                                ImageUrl = "ic_add_item.png",
+                                IsAddItem = true,
+                                Visible = true,
+                                ItemType = RowItemType.AddNewCreditCard
+                            };
+                            cardRowItems.Add(addRowItem);
+                            RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                        }
+                        else
+                        {
+                            cardRowItems.Add(RowItemsCache.Values
+                                .First(p => p.ItemType == RowItemType.AddNewCreditCard));
+                        }
+
+                        // Cards are not sorted, so they keep cache enumeration order after the add
+                        // tile.
+                        cardRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.CreditCard)
+                            .ToList());
+                        ComplementStub(cardRowItems, rowItemsCount);
                     }
                     else
                     {
-                        cardRowItems.Add(RowItemsCache.Values
-                            .First(p => p.ItemType == RowItemType.AddNewCreditCard));
+                        cardRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.CreditCard
+                        && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
+                        ComplementStub(cardRowItems, rowItemsCount);
                     }
 
-                    // Cards are not sorted, so they keep cache enumeration order after the add
-                    // tile.
-                    cardRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.CreditCard)
-                        .ToList());
-                    ComplementStub(cardRowItems, rowItemsCount);
+                    return cardRowItems;
                 }
-                else
-                {
-                    cardRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.CreditCard
-                    && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
-                    ComplementStub(cardRowItems, rowItemsCount);
-                }
-
-                return cardRowItems;
             }).ConfigureAwait(true);
         }
 
@@ -188,40 +203,43 @@ namespace WelsaZa.Services
         {
             return await Task.Factory.StartNew(() =>
             {
-                var bankAccountRowItems = new List<RowItem>();
-                if (string.IsNullOrEmpty(searchRequest))
+                lock (RowItemsCache)
                 {
-                    if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewBankAccount))
+                    var bankAccountRowItems = new List<RowItem>();
+                    if (string.IsNullOrEmpty(searchRequest))
                     {
-                        var addRowItem = new RowItem
+                        if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewBankAccount))
                         {
-                            Title = AppResources.add_new,
-                            ImageUrl = "ic_add_item.png",
-                            IsAddItem = true,
-                            Visible = true,
-                            ItemType = RowItemType.AddNewBankAccount
-                        };
-                        bankAccountRowItems.Add(addRowItem);
-                        RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                            var addRowItem = new RowItem
+                            {
+                                Title = AppResources.add_new,
+                                ImageUrl = "ic_add_item.png",
+                                IsAddItem = true,
+                                Visible = true,
+                                ItemType = RowItemType.AddNewBankAccount
+                            };
+                            bankAccountRowItems.Add(addRowItem);
+                            RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                        }
+                        else
+                        {
+                            bankAccountRowItems.Add(RowItemsCache.Values
+                                .First(p => p.ItemType == RowItemType.AddNewBankAccount));
+                        }
+
+                        bankAccountRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.BankAccount)
+                            .ToList());
+                        ComplementStub(bankAccountRowItems, rowItemsCount);
                     }
                     else
                     {
-                        bankAccountRowItems.Add(RowItemsCache.Values
-                            .First(p => p.ItemType == RowItemType.AddNewBankAccount));
+                        bankAccountRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.BankAccount
+                            && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
+                        ComplementStub(bankAccountRowItems, rowItemsCount);
                     }
 
-                    bankAccountRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.BankAccount)
-                        .ToList());
-                    ComplementStub(bankAccountRowItems, rowItemsCount);
+                    return bankAccountRowItems;
                 }
-                else
-                {
-                    bankAccountRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.BankAccount
-                        && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
-                    ComplementStub(bankAccountRowItems, rowItemsCount);
-                }
-
-                return bankAccountRowItems;
             }).ConfigureAwait(true);
         }
 
@@ -232,40 +250,43 @@ namespace WelsaZa.Services
         {
             return await Task.Factory.StartNew(() =>
             {
-                var personalIDsRowItems = new List<RowItem>();
-                if (string.IsNullOrEmpty(searchRequest))
+                lock (RowItemsCache)
                 {
-                    if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewPersonalIDs))
+                    var personalIDsRowItems = new List<RowItem>();
+                    if (string.IsNullOrEmpty(searchRequest))
                     {
-                        var addRowItem = new RowItem
+                        if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewPersonalIDs))
                         {
-                            Title = AppResources.add_new,
-                            ImageUrl = "ic_add_item.png",
-                            IsAddItem = true,
-                            Visible = true,
-                            ItemType = RowItemType.AddNewPersonalIDs
-                        };
-                        personalIDsRowItems.Add(addRowItem);
-                        RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                            var addRowItem = new RowItem
+                            {
+                                Title = AppResources.add_new,
+                                ImageUrl = "ic_add_item.png",
+                                IsAddItem = true,
+                                Visible = true,
+                                ItemType = RowItemType.AddNewPersonalIDs
+                            };
+                            personalIDsRowItems.Add(addRowItem);
+                            RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                        }
+                        else
+                        {
+                            personalIDsRowItems.Add(RowItemsCache.Values
+                                .First(p => p.ItemType == RowItemType.AddNewPersonalIDs));
+                        }
+
+                        personalIDsRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.PersonalIDs)
+                            .ToList());
+                        ComplementStub(personalIDsRowItems, rowItemsCount);
                     }
                     else
                     {
-                        personalIDsRowItems.Add(RowItemsCache.Values
-                            .First(p => p.ItemType == RowItemType.AddNewPersonalIDs));
+                        personalIDsRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.PersonalIDs
+                            && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
+                        ComplementStub(personalIDsRowItems, rowItemsCount);
                     }
 
-                    personalIDsRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.PersonalIDs)
-                        .ToList());
-                    ComplementStub(personalIDsRowItems, rowItemsCount);
+                    return personalIDsRowItems;
                 }
-                else
-                {
-                    personalIDsRowItems.AddRange(RowItemsCache.Values.Where(p => p.ItemType == RowItemType.PersonalIDs
-                        && p.Title.ToLower().Contains(searchRequest.ToLower())).ToList());
-                    ComplementStub(personalIDsRowItems, rowItemsCount);
-                }
-
-                return personalIDsRowItems;
             }).ConfigureAwait(true);
         }
 
@@ -274,70 +295,76 @@ namespace WelsaZa.Services
         /// </summary>
         public async Task<List<RowItem>> GetPopularSiteRowItems(int rowItemsCount)
         {
-            var itemList = new List<RowItem>();
-            // Old popular site entries are removed first. Otherwise the new RowItems would pile up
-            // in the cache on every rebuild. The list is copied with ToList before removing,
-            // because the dictionary cannot change while it is being enumerated.
-            var forRemove = RowItemsCache.Values.Where(p => p.ItemType == RowItemType.PopularSite).ToList();
-            foreach (var rowItem in forRemove)
+            lock (RowItemsCache)
             {
-                RowItemsCache.Remove(rowItem.Guid);
-            }
-
-            // The add-site tile is not removed above, so it is reused and keeps its Guid.
-            if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewSite))
-            {
-                var addRowItem = new RowItem
+                var itemList = new List<RowItem>();
+                // Old popular site entries are removed first. Otherwise the new RowItems would pile up
+                // in the cache on every rebuild. The list is copied with ToList before removing,
+                // because the dictionary cannot change while it is being enumerated.
+                var forRemove = RowItemsCache.Values.Where(p => p.ItemType == RowItemType.PopularSite).ToList();
+                foreach (var rowItem in forRemove)
                 {
-                    Title = AppResources.add_new,
-                    ImageUrl = "ic_add_item.png",
-                    IsAddItem = true,
-                    Visible = true,
-                    ItemType = RowItemType.AddNewSite
-                };
-                itemList.Add(addRowItem);
-                RowItemsCache.Add(addRowItem.Guid, addRowItem);
-            }
-            else
-            {
-                itemList.Add(RowItemsCache.Values
-                    .First(p => p.ItemType == RowItemType.AddNewSite));
-            }
+                    RowItemsCache.Remove(rowItem.Guid);
+                }
 
-            var remote = JsonObject.DeserializeFromString<PopularSitesReceived>(StorageService.PopularSites);
-            // When nothing can be deserialized, the grid still shows the add tile padded to a full
-            // row.
-            if (remote == null)
-            {
+                // The add-site tile is not removed above, so it is reused and keeps its Guid.
+                if (!RowItemsCache.Values.Any(p => p.ItemType == RowItemType.AddNewSite))
+                {
+                    var addRowItem = new RowItem
+                    {
+                        Title = AppResources.add_new,
+                        ImageUrl = "ic_add_item.png",
+                        IsAddItem = true,
+                        Visible = true,
+                        ItemType = RowItemType.AddNewSite
+                    };
+                    itemList.Add(addRowItem);
+                    RowItemsCache.Add(addRowItem.Guid, addRowItem);
+                }
+                else
+                {
+                    itemList.Add(RowItemsCache.Values
+                        .First(p => p.ItemType == RowItemType.AddNewSite));
+                }
+
+                var remote = JsonObject.DeserializeFromString<PopularSitesReceived>(StorageService.PopularSites);
+                // When nothing can be deserialized, the grid still shows the add tile padded to a full
+                // row.
+                if (remote == null)
+                {
+                    ComplementStub(itemList, rowItemsCount);
+                    return itemList;
+                }
+
+                foreach (var item in remote.Data)
+                {
+                    var popularSite = new RowItem
+                    {
+                        Title = item.Title,
+                        ImageUrl = item.ImageLink ?? "",
+                        Link = item.Link,
+                        MobileLink = item.MobileLink,
+                        Username = item.Username,
+                        Visible = true,
+                        ItemType = RowItemType.PopularSite
+                    };
+
+                    itemList.Add(popularSite);
+                    // Add throws if the Guid is already a key in the cache.
+                    RowItemsCache.Add(popularSite.Guid, popularSite);
+                }
+
                 ComplementStub(itemList, rowItemsCount);
                 return itemList;
             }
-
-            foreach (var item in remote.Data)
-            {
-                var popularSite = new RowItem
-                {
-                    Title = item.Title,
-                    ImageUrl = item.ImageLink ?? "",
-                    Link = item.Link,
-                    MobileLink = item.MobileLink,
-                    Username = item.Username,
-                    Visible = true,
-                    ItemType = RowItemType.PopularSite
-                };
-
-                itemList.Add(popularSite);
-                // Add throws if the Guid is already a key in the cache.
-                RowItemsCache.Add(popularSite.Guid, popularSite);
-            }
-
-            ComplementStub(itemList, rowItemsCount);
-            return itemList;
         }
 
         public int GetCreditCardsCount()
         {
-            return RowItemsCache.Values.Count(p => p.ItemType == RowItemType.CreditCard);
+            lock (RowItemsCache)
+            {
+                return RowItemsCache.Values.Count(p => p.ItemType == RowItemType.CreditCard);
+            }
         }
 
         /// <summary>
@@ -346,13 +373,19 @@ namespace WelsaZa.Services
         /// </summary>
         public int GetWalletItemsCount()
         {
-            return RowItemsCache.Values.Count(p => p.ItemType == RowItemType.CreditCard
-            || p.ItemType == RowItemType.BankAccount || p.ItemType == RowItemType.PersonalIDs);
+            lock (RowItemsCache)
+            {
+                return RowItemsCache.Values.Count(p => p.ItemType == RowItemType.CreditCard
+                || p.ItemType == RowItemType.BankAccount || p.ItemType == RowItemType.PersonalIDs);
+            }
         }
 
         public int GetPasswordsCount()
         {
-            return RowItemsCache.Values.Count(p => p.ItemType == RowItemType.Password);
+            lock (RowItemsCache)
+            {
+                return RowItemsCache.Values.Count(p => p.ItemType == RowItemType.Password);
+            }
         }
 
         /// <summary>
@@ -361,7 +394,10 @@ namespace WelsaZa.Services
         /// </summary>
         public void ClearItemsCache()
         {
-            RowItemsCache.Clear();
+            lock (RowItemsCache)
+            {
+                RowItemsCache.Clear();
+            }
         }
 
         private SettingsService SettingsService { get; set; }

@@ -71,30 +71,41 @@ namespace WelsaZa.Services
 
         public void ClearAllSettings()
         {
-            Settings.Clear();
-            // Seeded from a new Guid, so key material is never reused across clears. Any
-            // ciphertext from before a clear could not be decrypted with the new key, and this is
-            // why Settings is emptied first.
-            KeyMaterial = CryptoService.CreateKeyMaterial((Guid.NewGuid().ToString("N")
-            + "<KEY_MATERIAL_SUFFIX>"), CryptoService.GenerateRandomHex(32), 1);
+            lock (Settings)
+            {
+                Settings.Clear();
+                // Seeded from a new Guid, so key material is never reused across clears. Any
+                // ciphertext from before a clear could not be decrypted with the new key, and this is
+                // why Settings is emptied first.
+                KeyMaterial = CryptoService.CreateKeyMaterial((Guid.NewGuid().ToString("N")
+                + "<KEY_MATERIAL_SUFFIX>"), CryptoService.GenerateRandomHex(32), 1);
+            }
         }
 
         private void SetValue(string propertyName, string propertyValue)
         {
-            if (!Settings.ContainsKey(propertyName))
+            // Settings are read and written by worker tasks and cleared at sign-in, so each use
+            // holds the lock.
+            lock (Settings)
             {
-                Settings.Add(propertyName, "");
-            }
+                if (!Settings.ContainsKey(propertyName))
+                {
+                    Settings.Add(propertyName, "");
+                }
 
-            // Plain text is never stored; only the value encrypted under the current KeyMaterial
-            // is kept.
-            Settings[propertyName] = CryptoService.EncryptIt(propertyValue, KeyMaterial);
+                // Plain text is never stored; only the value encrypted under the current KeyMaterial
+                // is kept.
+                Settings[propertyName] = CryptoService.EncryptIt(propertyValue, KeyMaterial);
+            }
         }
 
         private string GetValue(string PropertyName)
         {
             // A setting that was never set reads as the empty string and is not decrypted.
-            return !Settings.ContainsKey(PropertyName) ? string.Empty : CryptoService.DecryptIt(Settings[PropertyName], KeyMaterial);
+            lock (Settings)
+            {
+                return !Settings.ContainsKey(PropertyName) ? string.Empty : CryptoService.DecryptIt(Settings[PropertyName], KeyMaterial);
+            }
         }
 
         private string KeyMaterial { get; set; }

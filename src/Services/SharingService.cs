@@ -191,15 +191,17 @@ namespace WelsaZa.Services
 
             return await Task.Factory.StartNew(() =>
             {
+                // With no received data there is no journal yet, so a new default journal is
+                // returned, as when it is absent below.
                 if (string.IsNullOrEmpty(SettingsService.DataReceived))
                 {
-                    return null;
+                    return SharingJournalEntry.MakeDefault(timestamp);
                 }
 
                 var data = JsonObject.DeserializeFromString<DataReceived>(SettingsService.DataReceived);
                 if (data == null)
                 {
-                    return null;
+                    return SharingJournalEntry.MakeDefault(timestamp);
                 }
 
 
@@ -235,8 +237,6 @@ namespace WelsaZa.Services
         public async Task<SharingJournalEntry.ReceiverState> GetSharedStatusBy(Guid id)
         {
             var journal = await GetSharingJournalEntry().ConfigureAwait(true);
-            // Throws if no journal can be read, because GetSharingJournalEntry returns null when
-            // DataReceived is empty.
             return journal.By.GetOrDefault(id);
         }
 

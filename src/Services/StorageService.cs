@@ -210,9 +210,9 @@ namespace WelsaZa.Services
         {
             try
             {
-                // The write is not awaited, so a GetValue right after may still see the old value,
-                // and write errors are lost.
-                _ = SecureStorage.SetAsync(propertyName, propertyValue);
+                // Waits for the write, so a GetValue right after sees the new value; write errors
+                // are swallowed as before.
+                SecureStorage.SetAsync(propertyName, propertyValue).Wait();
             }
             catch
             {

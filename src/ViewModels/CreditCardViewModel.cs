@@ -389,9 +389,9 @@ namespace WelsaZa.ViewModels
             CreditCardEntry = creditCardEntry;
 
             // Заполняем список годов для пикера
-            for (int p = 2010; p < 2030; p++)
+            for (int p = 2010; p < DateTime.Today.Year + 20; p++)
             {
-                // Fills 2010 through 2029, 20 years; the bound is exclusive so 2030 is not listed.
+                // Fills 2010 through the year 19 years from now, so a card's expiry can be picked.
                 Years.Add(new Year()
                 {
                     Name = string.Format("{0}", p),

@@ -94,7 +94,8 @@ namespace WelsaZa.ViewModels
 
                     await Task.Run(async () =>
                     {
-                        PasswordListRows.Clear();
+                        // The rows change on the main thread, where the list bound to them is.
+                        await Device.InvokeOnMainThreadAsync(() => PasswordListRows.Clear());
 
                         // Data is fetched before the row items are read, so the rows reflect the
                         // freshly loaded data; the empty search term asks for all items.
@@ -111,7 +112,7 @@ namespace WelsaZa.ViewModels
                             {
                                 listRow.RowItems.Add(item);
                             }
-                            PasswordListRows.Add(listRow);
+                            await Device.InvokeOnMainThreadAsync(() => PasswordListRows.Add(listRow));
                         }
                         // IsBusy is cleared before the shared check is queued, so the check does
                         // not hold the list in its busy state.
@@ -162,7 +163,7 @@ namespace WelsaZa.ViewModels
 
                     await Task.Run(async () =>
                     {
-                        PasswordListRows.Clear();
+                        await Device.InvokeOnMainThreadAsync(() => PasswordListRows.Clear());
 
                         passwordItems = await RowItemsService.GetPasswordRowItems(this.RowItemsCount, this.SearchRequest).ConfigureAwait(true);
                         int rowCount = (passwordItems.Count / this.RowItemsCount);
@@ -173,7 +174,7 @@ namespace WelsaZa.ViewModels
                             {
                                 listRow.RowItems.Add(item);
                             }
-                            PasswordListRows.Add(listRow);
+                            await Device.InvokeOnMainThreadAsync(() => PasswordListRows.Add(listRow));
                         }
                         IsBusy = false;
                     }).ConfigureAwait(true);

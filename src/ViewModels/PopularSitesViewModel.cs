@@ -72,7 +72,8 @@ namespace WelsaZa.ViewModels
 
                 await Task.Run(async () =>
                 {
-                    PopularSitesListRows.Clear();
+                    // The rows change on the main thread, where the list bound to them is.
+                    await Device.InvokeOnMainThreadAsync(() => PopularSitesListRows.Clear());
 
                     // The sites come from the list kept in storage, not from the user's data, so
                     // nothing is fetched first. The add tile comes first, and stubs pad the list
@@ -86,7 +87,7 @@ namespace WelsaZa.ViewModels
                         {
                             listRow.RowItems.Add(item);
                         }
-                        PopularSitesListRows.Add(listRow);
+                        await Device.InvokeOnMainThreadAsync(() => PopularSitesListRows.Add(listRow));
                     }
                 }).ConfigureAwait(true);
             }

@@ -72,8 +72,8 @@ namespace WelsaZa.ViewModels
                 return;
             IsBusy = true;
 
-            // The whole load runs on the thread pool, so Items is cleared and filled off the UI
-            // thread; any binding to Items receives those changes from that thread.
+            // The load runs on the thread pool; Items is cleared and filled on the main thread,
+            // where the views bound to it are.
             await Task.Run(async () =>
                 {
                     try
@@ -81,7 +81,7 @@ namespace WelsaZa.ViewModels
                         await Task.Run(async () =>
                             {
                                 DialogsService.ShowLoadingDialog(AppResources.please_wait);
-                                Items.Clear();
+                                await Device.InvokeOnMainThreadAsync(() => Items.Clear());
                                 // The local data is fetched before the received shares are asked
                                 // for; the result is not used here.
                                 await DataService.GetData().ConfigureAwait(true);
@@ -109,11 +109,14 @@ namespace WelsaZa.ViewModels
                                 // from then on still reaches the catch, which hides it again.
                                 DialogsService.HideLoadingDialog();
 
-                                foreach (var userSharedPassword in sharedPasswordEntries)
+                                await Device.InvokeOnMainThreadAsync(() =>
                                 {
-                                    var item = new ItemViewModel(userSharedPassword, this);
-                                    Items.Add(item);
-                                }
+                                    foreach (var userSharedPassword in sharedPasswordEntries)
+                                    {
+                                        var item = new ItemViewModel(userSharedPassword, this);
+                                        Items.Add(item);
+                                    }
+                                });
                             }
                         ).ConfigureAwait(true);
                     }

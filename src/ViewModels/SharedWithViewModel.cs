@@ -132,12 +132,13 @@ namespace WelsaZa.ViewModels
                         await Task.Run(async () =>
                             {
                                 IsBusy = true;
-                                Items.Clear();
+                                // Items is changed on the main thread, where the list bound to it is.
+                                await Device.InvokeOnMainThreadAsync(() => Items.Clear());
                                 // Items was cleared before this call, so the list stays empty
                                 // while the request is pending and on failure.
                                 var emailsForPassword = (await SharingService.GetEmailsForSharedPassword(PasswordId));
                                 var items = emailsForPassword.Select(s => new ItemViewModel(this, s));
-                                items.ForEach(s => Items.Add(s));
+                                await Device.InvokeOnMainThreadAsync(() => items.ForEach(s => Items.Add(s)));
 
                                 // A password with no recipients goes straight to the share page,
                                 // so opening an unshared password leads directly to adding a

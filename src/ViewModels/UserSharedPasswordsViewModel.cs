@@ -62,9 +62,8 @@ namespace WelsaZa.ViewModels {
 		public Xamarin.Forms.Command AcceptCommand { get; }
 
 		public async System.Threading.Tasks.Task UpdateUserSharedPasswordsItems() {
-			// Items is filled inside Task.Run, so the collection changes off the UI thread while
-			// the view may be bound to it.
-			await System.Threading.Tasks.Task.Run(() => {
+			// Items is filled on the main thread, where the view bound to it is.
+			await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => {
 				Items.Clear();
 				foreach (var passwordEntry in PasswordEntries) {
 					Items.Add(new UserSharedPasswordsViewModel.ItemViewModel(passwordEntry));

@@ -300,8 +300,9 @@ namespace WelsaZa.ViewModels {
 				var walletItems = new System.Collections.Generic.List<WelsaZa.Models.RowItem>();
 				await System.Threading.Tasks.Task.Run(async () => {
 					// The list is emptied before any data is fetched, so a failure leaves it empty
-					// rather than showing the old rows.
-					WalletListRows.Clear();
+					// rather than showing the old rows. The rows change on the main thread, where
+					// the list bound to them is.
+					await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => WalletListRows.Clear());
 					await DataService.GetData().ConfigureAwait(true);
 					// A tab value not listed here leaves walletItems empty and produces no rows.
 					switch (WalletActiveTab) {
@@ -323,7 +324,7 @@ namespace WelsaZa.ViewModels {
 						foreach (var rowItem in walletItems.GetRange(rowIndex * RowItemsCount, RowItemsCount)) {
 							listRow.RowItems.Add(rowItem);
 						}
-						WalletListRows.Add(listRow);
+						await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => WalletListRows.Add(listRow));
 					}
 				}).ConfigureAwait(true);
 			} catch (System.Exception exception) {
@@ -352,7 +353,7 @@ namespace WelsaZa.ViewModels {
 			try {
 				var walletItems = new System.Collections.Generic.List<WelsaZa.Models.RowItem>();
 				await System.Threading.Tasks.Task.Run(async () => {
-					WalletListRows.Clear();
+					await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => WalletListRows.Clear());
 					switch (WalletActiveTab) {
 						case WelsaZa.ViewModels.WalletActiveTabType.CreditCards:
 							walletItems = await RowItemsService.GetCreditCardRowItems(RowItemsCount, SearchRequest).ConfigureAwait(true);
@@ -371,7 +372,7 @@ namespace WelsaZa.ViewModels {
 						foreach (var rowItem in walletItems.GetRange(rowIndex * RowItemsCount, RowItemsCount)) {
 							listRow.RowItems.Add(rowItem);
 						}
-						WalletListRows.Add(listRow);
+						await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() => WalletListRows.Add(listRow));
 					}
 				}).ConfigureAwait(true);
 			} catch (System.Exception exception) {

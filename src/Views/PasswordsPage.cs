@@ -122,11 +122,11 @@ namespace WelsaZa.Views
         {
             base.OnDisappearing();
 
-            await Task
-                .Run(() =>
+            await Device
+                .InvokeOnMainThreadAsync(() =>
                 {
                     // The collapse is started, not awaited; the rows and search text are cleared
-                    // at once so the next visit starts from an empty list.
+                    // at once, on the main thread, so the next visit starts from an empty list.
                     _ = ExecuteCollapseSlidingPanelCommand().ConfigureAwait(true);
 
                     ViewModel.SearchRequest = string.Empty;
@@ -376,7 +376,7 @@ namespace WelsaZa.Views
                             var sender_ = new User(sharedStatus.User);
 
                             DialogsService.ShowWarningToast($"This password was shared with you by {sender_.Email} at {sharedStatus.Time.UnixTimeStampToDateTime()} and can't be edited or shared.");
-                            return;
+                            break;
                         }
 
                         var sharedUsers = await SharingService.GetSharedStatusWith(slidingPanelMenuItem.PasswordEntry.Guid).ConfigureAwait(true);

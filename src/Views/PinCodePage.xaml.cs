@@ -302,12 +302,12 @@ namespace WelsaZa.Views
         #endregion
 
         /// <summary>
-        /// Removes the last typed digit. Empty input is a no-op, and the cancel button hides once
-        /// the last digit is gone.
+        /// Removes the last typed digit, on the main thread as the digit taps are. Empty input is a
+        /// no-op, and the cancel button hides once the last digit is gone.
         /// </summary>
         private async Task ExecuteCancelCommand()
         {
-            await Task.Run(() =>
+            await Device.InvokeOnMainThreadAsync(() =>
             {
                 if (string.IsNullOrEmpty(PinCodeText))
                 {
@@ -344,7 +344,7 @@ namespace WelsaZa.Views
                 if (string.IsNullOrEmpty(pinCodeAuthData))
                 {
                     // The failure count lives in StorageService, not on the page. It is reset to 0
-                    // only on lockout and after a new PIN is confirmed.
+                    // on lockout, after a new PIN is confirmed and when the PIN is right.
                     StorageService.PinCodeAttemp = StorageService.PinCodeAttemp + 1;
                     // On the third failure the stored sign-in is erased and the PIN is disabled
                     // before showing normal sign-in, so the old PIN can no longer be tried.
@@ -366,6 +366,7 @@ namespace WelsaZa.Views
                     }
                 }
                 var authInfo = new PinCodeData().PopulateFromJson(pinCodeAuthData);
+                StorageService.PinCodeAttemp = 0;
                 // Login and MasterPassword are filled before the sign-in call because the
                 // TwoFactorAuthException handler passes them on to TwoFactorAuthPage.
                 Login = authInfo.Login;
@@ -404,11 +405,11 @@ namespace WelsaZa.Views
 
         /// <summary>
         /// First step of creating a PIN. It keeps the entry, clears the input and switches the
-        /// screen to confirmation mode.
+        /// screen to confirmation mode, on the main thread as the digit taps are.
         /// </summary>
         private async Task ExecuteSaveCommand()
         {
-            await Task.Run(() =>
+            await Device.InvokeOnMainThreadAsync(() =>
             {
                 if (string.IsNullOrEmpty(PinCodeText))
                 {
@@ -473,13 +474,14 @@ namespace WelsaZa.Views
         }
 
         /// <summary>
-        /// Lays out the keypad with 1 to 9 first and 0 last, in wrap order. For a width of 400,
-        /// each button is 100 by 100, has a corner radius of 50 (so it is round) and a font size of
-        /// 50.
+        /// Lays out the keypad anew with 1 to 9 first and 0 last, in wrap order. For a width of
+        /// 400, each button is 100 by 100, has a corner radius of 50 (so it is round) and a font
+        /// size of 50.
         /// </summary>
         private void onPinCodePanelWrapLayoutSizeChanged(object sender, EventArgs e)
         {
             var w = pinCodePanelWrapLayout.Width;
+            pinCodePanelWrapLayout.Children.Clear();
             for (var i = 1; i <= 9; i++)
             {
                 var button = new Button

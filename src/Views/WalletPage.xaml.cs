@@ -71,9 +71,9 @@ namespace WelsaZa.Views
         protected override async void OnDisappearing()
         {
             base.OnDisappearing();
-            // The search text and rows are reset every time the page leaves, so the next
-            // OnAppearing refreshes from an empty list.
-            await Task.Run(() =>
+            // The search text and rows are reset on the main thread every time the page leaves,
+            // so the next OnAppearing refreshes from an empty list.
+            await Device.InvokeOnMainThreadAsync(() =>
             {
                 ViewModel.SearchRequest = string.Empty;
                 ViewModel.WalletListRows.Clear();

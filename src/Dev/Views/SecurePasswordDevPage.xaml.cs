@@ -76,10 +76,11 @@ namespace WelsaZa.Dev.Views
         // The password is replaced only on success; after a failure the previous one stays shown.
         SecurePasswordViewModel.Password = SecurePassword.GenerateSecurePassword(options);
       }
-      catch
+      catch (Exception ex)
       {
-        // Every failure, whether from parsing or from generation, shows this same toast.
-        _dialogsService.ShowWarningToast(AppResources.error_must_choose_least_one_range);
+        // A generation refused for its options asks for a character range; any other failure,
+        // such as the length, shows its own message.
+        _dialogsService.ShowWarningToast(ex is ArgumentException ? AppResources.error_must_choose_least_one_range : ex.Message);
       }
     }
   }

@@ -2,13 +2,10 @@ using Newtonsoft.Json;
 
 namespace WelsaZa.Models.JsonObjects
 {
-    /// <summary>
-    /// OptIn serialization with no JsonProperty on PublicKey means this property is never written
-    /// to or read from JSON.
-    /// </summary>
     [JsonObject(MemberSerialization.OptIn)]
     public class PublicKeyEntry : BaseEntry
 	{
+        [JsonProperty("pubKey")]
         public string PublicKey { get; set; }
 	}
 }
