@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
@@ -130,6 +131,23 @@ namespace WelsaZa.Tests
             var main = Service<MainPage>();
             Descendants(main.Flyout).OfType<ListView>().Single().SelectedItem = main.MenuItems.Single(item => item.Title == title);
         });
+
+        /// <summary>
+        /// Notes, for each change of the list from now on, whether it came on the phone's main
+        /// thread, where the views bound to the list are.
+        /// </summary>
+        public static List<bool> ChangesOnMainThread(INotifyCollectionChanged list)
+        {
+            var onMainThread = new List<bool>();
+            list.CollectionChanged += (sender, e) => { lock (onMainThread) onMainThread.Add(Phone.IsMainThread); };
+            return onMainThread;
+        }
+
+        /// <summary>
+        /// Lays the page out at this size, as the phone does when it is turned.
+        /// </summary>
+        public static void Rotate(Page page, double width, double height) =>
+            Phone.OnMainThread(() => page.Layout(new Rectangle(0, 0, width, height)));
 
         public static IEnumerable<Element> Descendants(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.ToArray().SelectMany(Descendants));

@@ -33,6 +33,7 @@ namespace WelsaZa.Tests
         [Fact]
         public async Task ListShowsThePasswordsAndTheSearchFiltersThem()
         {
+            var rowsChanged = AppFixture.ChangesOnMainThread(Passwords.PasswordListRows);
             var page = await SignUpWith(Entry("Mail box", "https://mail.example.com/"), Entry("Shop", "https://shop.example.com/"));
 
             Assert.Equal(new[] { AppResources.add_new, "Mail box", "Shop" }, TileTitles(page.PasswordsTileViewControl).OrderBy(t => t != AppResources.add_new).ThenBy(t => t));
@@ -41,6 +42,21 @@ namespace WelsaZa.Tests
             AppFixture.Descendants(page).OfType<SearchBar>().First().Text = "mail";
             AppFixture.WaitUntil(() => !TileTitles(page.PasswordsTileViewControl).Contains("Shop"), "the search to leave out Shop");
             Assert.Equal(new[] { AppResources.add_new, "Mail box" }, TileTitles(page.PasswordsTileViewControl));
+
+            // Turned to landscape and back, the tiles are laid out as they were.
+            var tiles = page.PasswordsTileViewControl;
+            var (perRow, tileWidth) = (tiles.RowItemsCount, tiles.RowItemWidth);
+            AppFixture.Rotate(page, 640, 360);
+            AppFixture.WaitUntil(() => tiles.RowItemsCount > perRow, "the landscape layout");
+            AppFixture.Rotate(page, 360, 640);
+            AppFixture.WaitUntil(() => tiles.RowItemsCount == perRow && tiles.RowItemWidth == tileWidth, "the portrait layout as before");
+
+            // Leaving the page empties its rows; every change of the rows came on the main thread.
+            AppFixture.Show(typeof(EmptyPage));
+            Phone.WaitForPage<EmptyPage>();
+            AppFixture.WaitUntil(() => Passwords.PasswordListRows.Count == 0, "the rows to be emptied");
+            lock (rowsChanged)
+                Assert.DoesNotContain(false, rowsChanged);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
@@ -84,12 +85,24 @@ namespace WelsaZa.Tests
 
             await fixture.Restart();
             var pinPage = Phone.WaitForPage<PinCodePage>();
+            // Turned to landscape and back, the keypad keeps its ten digits.
+            AppFixture.WaitUntil(() => AppFixture.Descendants(pinPage).OfType<Button>().Any(button => button.Text == "0"), "the PIN keypad");
+            AppFixture.Rotate(pinPage, 640, 360);
+            AppFixture.Rotate(pinPage, 360, 640);
+            Assert.Equal(10, AppFixture.Descendants(pinPage).OfType<Button>().Count(button => button.Text.Length == 1 && char.IsDigit(button.Text[0])));
+            // A wrong PIN first; the right one then clears the count of wrong attempts.
+            fixture.Dialogs.Clear();
+            TypePin(pinPage, "2468");
+            pinPage.UnlockCommand.Execute(null);
+            fixture.Dialogs.WaitForToast(AppResources.error_incorrect_pincode);
+            Assert.Equal(1, Storage.PinCodeAttemp);
             TypePin(pinPage, Pin);
             pinPage.UnlockCommand.Execute(null);
 
             Phone.WaitForPage<PasswordsPage>();
             Assert.Equal(email, fixture.Service<SettingsService>().Login);
             Assert.True(Storage.PinCodeEnable);
+            Assert.Equal(0, Storage.PinCodeAttemp);
         }
 
         [Fact]
@@ -261,10 +274,17 @@ namespace WelsaZa.Tests
             viewModel.ConfirmMasterPasswordCommand.Execute(null);
 
             var pinPage = Phone.WaitForPage<PinCodePage>();
-            TypePin(pinPage, pin);
+            var onMainThread = new List<bool>();
+            pinPage.PropertyChanged += (sender, e) => { lock (onMainThread) onMainThread.Add(Phone.IsMainThread); };
+            TypePin(pinPage, pin + "9");
+            AppFixture.Click(pinPage, "Delete");
+            AppFixture.WaitUntil(() => pinPage.PinCodeText == pin, "the last digit deleted");
             pinPage.SaveCommand.Execute(null);
             AppFixture.WaitUntil(() => pinPage.ConfirmButtonVisible, "the PIN confirmation");
             TypePin(pinPage, pin);
+            // What the page shows changed on the main thread, as the digit taps do.
+            lock (onMainThread)
+                Assert.DoesNotContain(false, onMainThread);
             pinPage.ConfirmCommand.Execute(null);
             return Phone.WaitForPage<SettingsPage>();
         }

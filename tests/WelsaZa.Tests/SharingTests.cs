@@ -113,11 +113,15 @@ namespace WelsaZa.Tests
             var cancelled = await CreatePassword("Video");
             await ShareWith(kept, recipient);
             var sharedWith = await ShareWith(cancelled, recipient);
+            var recipients = ((SharedWithViewModel)sharedWith.BindingContext).Items;
+            var recipientsChanged = AppFixture.ChangesOnMainThread(recipients);
 
-            ((SharedWithViewModel)sharedWith.BindingContext).Items.Single().CancelCommand.Execute(null);
+            recipients.Single().CancelCommand.Execute(null);
 
             // With no recipient left, the list goes on to the share page.
             Assert.Equal(cancelled.Guid, ((SharePasswordViewModel)Phone.WaitForPage<SharePasswordPage>().BindingContext).PassowrdId);
+            lock (recipientsChanged)
+                Assert.Equal(new[] { true }, recipientsChanged);
             lock (fixture.State)
                 Assert.Equal((int)ShareState.Unshared, fixture.State.Shares.Single(s => s.Guid == cancelled.Guid.ToString()).State);
             var received = await OpenReceived(recipient, sender, "example.com (music)");
@@ -132,6 +136,12 @@ namespace WelsaZa.Tests
             var entry = await CreatePassword("Travel");
             await ShareWith(entry, recipient);
             var received = await OpenReceived(recipient, sender, "example.com (travel)");
+            // Covered and back on top, the page fills its list again, on the main thread.
+            var itemsChanged = AppFixture.ChangesOnMainThread(((UserSharedPasswordsViewModel)received.BindingContext).Items);
+            Phone.OnMainThread(() => { received.SendDisappearing(); received.SendAppearing(); });
+            AppFixture.WaitUntil(() => { lock (itemsChanged) return itemsChanged.Count == 2; }, "the list filled again");
+            lock (itemsChanged)
+                Assert.DoesNotContain(false, itemsChanged);
 
             ((UserSharedPasswordsViewModel)received.BindingContext).AcceptCommand.Execute(null);
 
@@ -289,7 +299,15 @@ namespace WelsaZa.Tests
             await SignIn(recipient);
             var senders = Phone.WaitForPage<SharedPasswordsReceivedPage>();
             WaitForText(senders, "Row: " + string.Format(AppResources.UserSharedPass, sender, 1));
-            ((SharedPasswordsReceivedViewModel)senders.BindingContext).Items.Single().Show.Execute(null);
+            // Pulled to refresh, the list of senders is emptied and filled on the main thread.
+            var sendersList = (SharedPasswordsReceivedViewModel)senders.BindingContext;
+            AppFixture.WaitUntil(() => !sendersList.IsBusy, "the senders to load");
+            var sendersChanged = AppFixture.ChangesOnMainThread(sendersList.Items);
+            sendersList.LoadItemsCommand.Execute(null);
+            AppFixture.WaitUntil(() => !sendersList.IsBusy && sendersList.Items.Count == 1, "the senders to load again");
+            lock (sendersChanged)
+                Assert.Equal(new[] { true, true }, sendersChanged);
+            sendersList.Items.Single().Show.Execute(null);
             var passwords = Phone.WaitForPage<UserSharedPasswordsPage>();
             WaitForText(passwords, "Row: CheckBox: checked | Label: " + password);
             // The password list behind reloads as the page opens; a person reads before answering.

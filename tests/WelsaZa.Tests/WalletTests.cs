@@ -29,13 +29,14 @@ namespace WelsaZa.Tests
         public async Task CardIsCreatedEditedCopiedAndDeleted()
         {
             await fixture.SignUp();
+            var rowsChanged = AppFixture.ChangesOnMainThread(fixture.Service<WalletViewModel>().WalletListRows);
             var wallet = OpenWallet("Cards", RowItemType.AddNewCreditCard);
 
             var page = Tap<CreditCardPage>(wallet, RowItemType.AddNewCreditCard);
             var card = (CreditCardViewModel)page.BindingContext;
             FillCard(page, "Travel card", "Ann Lee", "4111111111111111", "123");
             Pick(page, "Expires", 0, "March");
-            Pick(page, "Expires", 1, "2025");
+            Pick(page, "Expires", 1, "2031");
             Assert.Equal(CreditCardType.Visa, card.SelectedCardType.CreditCardType);
             Press(page, "Save", "Credit card update success");
             WaitForTile(wallet, "Travel card");
@@ -46,7 +47,7 @@ namespace WelsaZa.Tests
             var texts = Phone.VisibleTexts(page);
             Assert.Contains("Button: Delete", texts);
             Assert.Contains("Entry: Ann Lee", texts);
-            Assert.Equal(new[] { "Picker: Visa", "Picker: March", "Picker: 2025" }, texts.Where(t => t.StartsWith("Picker: ")));
+            Assert.Equal(new[] { "Picker: Visa", "Picker: March", "Picker: 2031" }, texts.Where(t => t.StartsWith("Picker: ")));
             Press(page, "Copy", AppResources.copy_to_clipboard);
             Assert.Equal("4111111111111111", Phone.Platform.Clipboard);
             EntryAfter(page, "Title").Text = "Home card";
@@ -62,6 +63,8 @@ namespace WelsaZa.Tests
             Press(page, "Delete", "Credit card delete success");
             WaitUntilGone(wallet, "Home card");
             WaitForCounter(0);
+            lock (rowsChanged)
+                Assert.DoesNotContain(false, rowsChanged);
         }
 
         [Fact]
