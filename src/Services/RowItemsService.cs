@@ -32,32 +32,29 @@ namespace WelsaZa.Services
         /// rowItemsCount, which keeps the last grid row full. Example: 5 items with rowItemsCount 3
         /// gives 5 % 3 = 2, so 1 stub is added for a total of 6. With 6 items nothing is added. An
         /// empty list gets a full row of stubs. rowItemsCount must be positive, because the modulo
-        /// throws for zero.
+        /// throws for zero. Its callers hold the cache's lock.
         /// </summary>
         public void ComplementStub(List<RowItem> popularSiteItems, int rowItemsCount)
         {
-            lock (RowItemsCache)
+            if (popularSiteItems.Count == 0 || popularSiteItems.Count % rowItemsCount != 0)
             {
-                if (popularSiteItems.Count == 0 || popularSiteItems.Count % rowItemsCount != 0)
+                // Only reached when there is a remainder or the list is empty. The result is
+                // therefore between 1 and rowItemsCount.
+                var stubItemsCount = rowItemsCount - popularSiteItems.Count % rowItemsCount;
+                for (var i = 0; i < stubItemsCount; i++)
                 {
-                    // Only reached when there is a remainder or the list is empty. The result is
-                    // therefore between 1 and rowItemsCount.
-                    var stubItemsCount = rowItemsCount - popularSiteItems.Count % rowItemsCount;
-                    for (var i = 0; i < stubItemsCount; i++)
+                    var stubItem = new RowItem
                     {
-                        var stubItem = new RowItem
-                        {
-                            Title = "",
-                            ImageUrl = "",
-                            Visible = false,
-                            BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"],
-                            ItemType = RowItemType.Stub
-                        };
-                        popularSiteItems.Add(stubItem);
-                        // Stubs are cached too, so GetRowItemByGuid can resolve any tile the grid
-                        // shows. Each call creates new stubs with their own Guids.
-                        RowItemsCache.Add(stubItem.Guid, stubItem);
-                    }
+                        Title = "",
+                        ImageUrl = "",
+                        Visible = false,
+                        BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"],
+                        ItemType = RowItemType.Stub
+                    };
+                    popularSiteItems.Add(stubItem);
+                    // Stubs are cached too, so GetRowItemByGuid can resolve any tile the grid
+                    // shows. Each call creates new stubs with their own Guids.
+                    RowItemsCache.Add(stubItem.Guid, stubItem);
                 }
             }
         }
