@@ -59,6 +59,12 @@ namespace WelsaZa.Controls
         /// </summary>
         private int startRowItemWidth;
 
+        /// <summary>
+        /// Held by each size calculation, so two size changes in quick succession lay out one
+        /// after the other.
+        /// </summary>
+        private readonly object sizeLock = new object();
+
         public event Action<int> OnReconfigureUpdateComplete;
         public event Action<Guid> OnItemTapped;
 
@@ -82,40 +88,43 @@ namespace WelsaZa.Controls
         {
             await Task.Run(() =>
             {
-                // Runs only when the width is known and differs from the width last laid out, so
-                // repeated size events at the same width do no work.
-                if (Width > 0 && Math.Abs(Width - RowWidth) > 0)
+                lock (sizeLock)
                 {
-                    RowWidth = Width;
-                    startRowItemWidth = startRowItemWidth == 0 ? RowItemWidth : startRowItemWidth;
+                    // Runs only when the width is known and differs from the width last laid out, so
+                    // repeated size events at the same width do no work.
+                    if (Width > 0 && Math.Abs(Width - RowWidth) > 0)
+                    {
+                        RowWidth = Width;
+                        startRowItemWidth = startRowItemWidth == 0 ? RowItemWidth : startRowItemWidth;
 
-                    // Items per row: each tile takes the starting RowItemWidth plus 10 of spacing,
-                    // after 10 of edge margin. With a width of 400 and RowItemWidth 100,
-                    // (400 - 10) / 110 gives 3. This is integer division, so a width narrower than
-                    // one tile gives 0.
-                    var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
-                    RowItemsCount = calculatedRowItemsCount;
+                        // Items per row: each tile takes the starting RowItemWidth plus 10 of spacing,
+                        // after 10 of edge margin. With a width of 400 and RowItemWidth 100,
+                        // (400 - 10) / 110 gives 3. This is integer division, so a width narrower than
+                        // one tile gives 0.
+                        var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
+                        RowItemsCount = calculatedRowItemsCount;
 
-                    // A count of 0 skips the rest, which would otherwise divide by zero, so the
-                    // row width stays recorded but the template is left as it was.
-                    if (RowItemsCount != 0)
-                    {                        
-                        // Spare width is shared among the tiles. Continuing the example: (400 - 20
-                        // - 330) / 3 is about 16.7, which rounds to 17, so each tile grows to 117.
-                        var overflowSize = (Width - 20 - ((startRowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
+                        // A count of 0 skips the rest, which would otherwise divide by zero, so the
+                        // row width stays recorded but the template is left as it was.
+                        if (RowItemsCount != 0)
+                        {                        
+                            // Spare width is shared among the tiles. Continuing the example: (400 - 20
+                            // - 330) / 3 is about 16.7, which rounds to 17, so each tile grows to 117.
+                            var overflowSize = (Width - 20 - ((startRowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
 
-                        // RowItemWidth is set to the grown size, which the next resize computes
-                        // again from the starting width, so a width always gives the same tiles.
-                        RowItemWidth = startRowItemWidth + Convert.ToInt32(overflowSize);
+                            // RowItemWidth is set to the grown size, which the next resize computes
+                            // again from the starting width, so a width always gives the same tiles.
+                            RowItemWidth = startRowItemWidth + Convert.ToInt32(overflowSize);
 
-                        // RowHeight and ItemTemplate are view properties, so they are set on the
-                        // main thread. The calculation above runs on a pool thread.
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            // Row height is the tile height plus 10 of vertical gap.
-                            this.RowHeight = (int)RowItemWidth + 10;
-                            ReconnfigureListViewTemplate();
-                        });
+                            // RowHeight and ItemTemplate are view properties, so they are set on the
+                            // main thread. The calculation above runs on a pool thread.
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                // Row height is the tile height plus 10 of vertical gap.
+                                this.RowHeight = (int)RowItemWidth + 10;
+                                ReconnfigureListViewTemplate();
+                            });
+                        }
                     }
                 }
             }).ConfigureAwait(true);
@@ -129,25 +138,28 @@ namespace WelsaZa.Controls
         {
             await Task.Run(() =>
             {
-                if (pageWidth > 0 && Math.Abs(pageWidth - RowWidth) > 0)
+                lock (sizeLock)
                 {
-                    RowWidth = pageWidth;
-                    startRowItemWidth = startRowItemWidth == 0 ? RowItemWidth : startRowItemWidth;
-
-                    var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
-                    RowItemsCount = calculatedRowItemsCount;
-
-                    if (RowItemsCount != 0)
+                    if (pageWidth > 0 && Math.Abs(pageWidth - RowWidth) > 0)
                     {
-                        var overflowSize = (pageWidth - 20 - ((startRowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
+                        RowWidth = pageWidth;
+                        startRowItemWidth = startRowItemWidth == 0 ? RowItemWidth : startRowItemWidth;
 
-                        RowItemWidth = startRowItemWidth + Convert.ToInt32(overflowSize);
+                        var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
+                        RowItemsCount = calculatedRowItemsCount;
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        if (RowItemsCount != 0)
                         {
-                            this.RowHeight = (int)RowItemWidth + 10;
-                            ReconnfigureListViewTemplate();
-                        });
+                            var overflowSize = (pageWidth - 20 - ((startRowItemWidth + 10) * RowItemsCount)) / RowItemsCount;
+
+                            RowItemWidth = startRowItemWidth + Convert.ToInt32(overflowSize);
+
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                this.RowHeight = (int)RowItemWidth + 10;
+                                ReconnfigureListViewTemplate();
+                            });
+                        }
                     }
                 }
             }).ConfigureAwait(true);

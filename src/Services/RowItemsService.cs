@@ -36,6 +36,13 @@ namespace WelsaZa.Services
         /// </summary>
         public void ComplementStub(List<RowItem> popularSiteItems, int rowItemsCount)
         {
+            // Stubs of earlier builds are removed first, so they do not pile up in the cache on
+            // every rebuild.
+            foreach (var oldStub in RowItemsCache.Values.Where(p => p.ItemType == RowItemType.Stub).ToList())
+            {
+                RowItemsCache.Remove(oldStub.Guid);
+            }
+
             if (popularSiteItems.Count == 0 || popularSiteItems.Count % rowItemsCount != 0)
             {
                 // Only reached when there is a remainder or the list is empty. The result is
@@ -52,8 +59,8 @@ namespace WelsaZa.Services
                         ItemType = RowItemType.Stub
                     };
                     popularSiteItems.Add(stubItem);
-                    // Stubs are cached too, so GetRowItemByGuid can resolve any tile the grid
-                    // shows. Each call creates new stubs with their own Guids.
+                    // Stubs are cached too, so GetRowItemByGuid can resolve the stubs of the
+                    // latest build. Each call creates new stubs with their own Guids.
                     RowItemsCache.Add(stubItem.Guid, stubItem);
                 }
             }
