@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
+using WelsaZa.Controls;
 using WelsaZa.Dev.ViewModels;
 using WelsaZa.Dev.Views;
 using WelsaZa.Models;
@@ -198,6 +199,31 @@ namespace WelsaZa.Tests
                 dark.IsToggled = false;
             }
             Assert.IsType<LightTheme>(Assert.Single(Application.Current.Resources.MergedDictionaries));
+        }
+
+        [Fact]
+        public void DatePickerCarriesItsNullableDateBothWaysAndKeepsItsFormat()
+        {
+            var picker = new CustomDatePicker { Format = "yyyy-MM-dd" };
+            picker.SetBinding(CustomDatePicker.NullableDateProperty, nameof(DateHolder.When));
+            picker.BindingContext = new DateHolder();
+            var holder = new DateHolder();
+            picker.BindingContext = holder;
+            Assert.Equal("...", picker.Format);
+
+            holder.When = new DateTime(2030, 5, 17);
+            AppFixture.WaitUntil(() => picker.Date == new DateTime(2030, 5, 17), "the model's date on the picker");
+            Assert.Equal("yyyy-MM-dd", picker.Format);
+
+            picker.Date = new DateTime(2031, 1, 2);
+            Assert.Equal(new DateTime(2031, 1, 2), holder.When);
+        }
+
+        private class DateHolder : INotifyPropertyChanged
+        {
+            private DateTime? when;
+            public event PropertyChangedEventHandler PropertyChanged;
+            public DateTime? When { get => when; set { when = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(When))); } }
         }
 
         [Fact]

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
+using WelsaZa.Helpers;
+using WelsaZa.Models.JsonObjects;
 using WelsaZa.Utils;
 using Xunit;
 
@@ -41,6 +45,31 @@ namespace WelsaZa.Tests
         public void EmailValidatorNeedsAnAtSign(string email, bool valid)
         {
             Assert.Equal(valid, EmailValidator.IsValidEmail(email));
+        }
+
+        [Fact]
+        public async Task SequencedWorkRunsAgainAfterACallThrows()
+        {
+            var runs = new List<string>();
+            Func<string, Task> work = async word => { runs.Add(word); await Task.Yield(); if (word.StartsWith("bad")) throw new InvalidOperationException(); };
+            Func<string, int, Task> pairWork = (word, n) => work(word + n);
+            var sequenced = work.ToSequence();
+            var pairSequenced = pairWork.ToSequence();
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => sequenced("bad"));
+            await sequenced("good");
+            await Assert.ThrowsAsync<InvalidOperationException>(() => pairSequenced("bad", 1));
+            await pairSequenced("good", 2);
+
+            Assert.Equal(new[] { "bad", "good", "bad1", "good2" }, runs);
+        }
+
+        [Fact]
+        public void PublicKeyEntryKeepsItsKeyThroughJson()
+        {
+            var json = new PublicKeyEntry { Guid = Guid.NewGuid(), PublicKey = "00c0ffee" }.SerializeToString();
+
+            Assert.Equal("00c0ffee", JsonObject.DeserializeFromString<PublicKeyEntry>(json).PublicKey);
         }
     }
 }
