@@ -52,7 +52,7 @@ namespace WelsaZa.Services
             var rsaKeys = await CryptoService.GenerateRSAKeys().ConfigureAwait(true);
 
             var defaultUserSettingsEntry = UserSettingsEntry.MakeDefault();
-            defaultUserSettingsEntry.PrivatevKey = rsaKeys.Private;
+            defaultUserSettingsEntry.PrivateKey = rsaKeys.Private;
 
             await DataService.UpdateData(new List<UserSettingsEntry> { defaultUserSettingsEntry }, "", "").ConfigureAwait(true);
             await DataService.UpdatePublicKey(new PublicKeyEntry { Guid = new Guid("62198f3c-7d4c-48fa-93a6-468ce6034a73"), PublicKey = rsaKeys.Public }).ConfigureAwait(true);
@@ -213,7 +213,7 @@ namespace WelsaZa.Services
                     DeviceId = deviceId,
                     Code = confirmCode,
                     Browser = "browser",
-                    Paltform = platform,
+                    Platform = platform,
                     TrustedTitle = platform
                 }).ConfigureAwait(true);
             }

@@ -11,9 +11,9 @@ namespace WelsaZa.Services
     {
         private TimeSpan? ServerTimeDelta;
 
-        public async Task<MultiplePasswordsRecieved> SendExtensionLinks(MultiplePasswordsSent MultiplePasswordsSent)
+        public async Task<MultiplePasswordsRecieved> SendExtensionLinks(MultiplePasswordsSent multiplePasswordsSent)
         {
-            return await Execute<MultiplePasswordsRecieved>("send_extension_links", MultiplePasswordsSent);
+            return await Execute<MultiplePasswordsRecieved>("send_extension_links", multiplePasswordsSent);
         }
 
         public async Task<SaltReceived> GetSalt(SaltSent saltSent)
@@ -51,9 +51,9 @@ namespace WelsaZa.Services
             return await Execute<ReceivedJsonObject>("signup", signupSent);
         }
 
-        public async Task<ReceivedJsonObject> UpdateSharedPasswordsState(UpdateSharedPasswordsStateSent sharedPasswordsStatusState)
+        public async Task<ReceivedJsonObject> UpdateSharedPasswordsState(UpdateSharedPasswordsStateSent updateSharedPasswordsStateSent)
         {
-            return await Execute<ReceivedJsonObject>("sharing/update_status", sharedPasswordsStatusState);
+            return await Execute<ReceivedJsonObject>("sharing/update_status", updateSharedPasswordsStateSent);
         }
 
         public async Task<ReceivedJsonObject> SharePassword(SharePasswordSent sharePasswordSent)
@@ -66,9 +66,9 @@ namespace WelsaZa.Services
             return await Execute<SharingPublicKeyReceived>("sharing/get_pub", sharingPublicKeySent);
         }
 
-        public async Task<SharedPasswordsStateReceived> GetSharedPasswordsState(SharedPasswordsStateSent getSharedPasswordsStatusSent)
+        public async Task<SharedPasswordsStateReceived> GetSharedPasswordsState(SharedPasswordsStateSent sharedPasswordsStateSent)
         {
-            return await Execute<SharedPasswordsStateReceived>("sharing/get_status", getSharedPasswordsStatusSent);
+            return await Execute<SharedPasswordsStateReceived>("sharing/get_status", sharedPasswordsStateSent);
         }
 
         public async Task<ReceivedJsonObject> CancelSharePassword(CancelSharePasswordSent cancelSharePassword)
@@ -105,9 +105,9 @@ namespace WelsaZa.Services
             {
                 switch (responseObject.ErrorCode)
                 {
-                    case (-41):
+                    case ServerException.TwoFactorAuthNeedCode:
                         throw new TwoFactorAuthException(responseObject.ErrorText);
-                    case (-4):
+                    case ServerException.NotAuthorizedCode:
                         throw new NotAuthorizedException(responseObject.ErrorText);
                     default:
                         throw new ServerException(responseObject.ErrorCode, responseObject.ErrorText);
@@ -119,8 +119,8 @@ namespace WelsaZa.Services
 
         public async Task<long> GetTimestampSec()
         {
-            var upTime = await GetTimestamp().ConfigureAwait(true);
-            return (long)(upTime.TotalSeconds);
+            var timestamp = await GetTimestamp().ConfigureAwait(true);
+            return (long)timestamp.TotalSeconds;
         }
 
         private async Task<TimeSpan> GetTimestamp()

@@ -102,7 +102,7 @@ namespace WelsaZa.Services
 		/// with transferKey as the new key. Entries that ParseItem drops, such as deleted, prefixed
 		/// or undecryptable ones, are not carried over.
 		/// </summary>
-		public async Task GetDataItems(string CryptoKey, string transferKey)
+		public async Task ReencryptDataItems(string CryptoKey, string transferKey)
 		{
 			// This reads the payload cached by GetData, so GetData must have run under the old key
 			// first.
@@ -183,7 +183,7 @@ namespace WelsaZa.Services
 					{
 						// The settings entry carries the RSA private key, and it is copied into
 						// settings on every load.
-						SettingsService.RSAPrivateKey = userSettingsEntry.PrivatevKey;
+						SettingsService.RSAPrivateKey = userSettingsEntry.PrivateKey;
 					}
 					else if (entry is BankAccountEntry bankAccountEntry)
 					{
@@ -324,9 +324,7 @@ namespace WelsaZa.Services
 					}
 					else if (baseEntry.Type == BaseType.SettingsUser)
 					{
-						var entry = new EntryWrapper<UserSettingsEntry>(decrypted).Data;
-
-						return entry;
+						return new EntryWrapper<UserSettingsEntry>(decrypted).Data;
 					}
 					else if (baseEntry.Type == BaseType.BankAccount)
 					{

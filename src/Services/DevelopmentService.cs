@@ -104,9 +104,9 @@ namespace WelsaZa.Services
 
 				// If this call throws, no entries are created and the catch shows the error toast.
 				var popularSitesReceived = await Locator.Current.GetService<ApiService>().GetPopularSites(new PopularSitesSent { Version = 0 }).ConfigureAwait(true);
-				foreach (var studentItem in popularSitesReceived.Data)
+				foreach (var popularSite in popularSitesReceived.Data)
 				{
-					urls.Add(studentItem.Link);
+					urls.Add(popularSite.Link);
 				}
 
 

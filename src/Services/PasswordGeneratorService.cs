@@ -34,7 +34,7 @@ namespace WelsaZa.Services
         {
 	        // Parsing and decrypting run in a task started through the factory, so this work runs
 	        // off the calling thread.
-	        var passwordGeneratorSettingsEntry = await Task.Factory.StartNew(() => 
+	        return await Task.Factory.StartNew(() => 
 	        {
 		        if (string.IsNullOrEmpty(this.SettingsService.DataReceived))
 			        return null;
@@ -59,11 +59,8 @@ namespace WelsaZa.Services
 		        if (string.IsNullOrEmpty(decryptedData))
 			        return PasswordGeneratorSettingsEntry.MakeDefault();
 
-		        var milkshakeBaseSettingsSwitcher = new EntryWrapper<PasswordGeneratorSettingsEntry>(decryptedData);
-		        return milkshakeBaseSettingsSwitcher.Data;
+		        return new EntryWrapper<PasswordGeneratorSettingsEntry>(decryptedData).Data;
 	        }).ConfigureAwait(true);
-
-	        return passwordGeneratorSettingsEntry;
         }
 
         #endregion

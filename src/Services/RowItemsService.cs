@@ -34,7 +34,7 @@ namespace WelsaZa.Services
         /// empty list gets a full row of stubs. rowItemsCount must be positive, because the modulo
         /// throws for zero. Its callers hold the cache's lock.
         /// </summary>
-        public void ComplementStub(List<RowItem> popularSiteItems, int rowItemsCount)
+        public void ComplementStub(List<RowItem> rowItems, int rowItemsCount)
         {
             // Stubs of earlier builds are removed first, so they do not pile up in the cache on
             // every rebuild.
@@ -43,11 +43,11 @@ namespace WelsaZa.Services
                 RowItemsCache.Remove(oldStub.Guid);
             }
 
-            if (popularSiteItems.Count == 0 || popularSiteItems.Count % rowItemsCount != 0)
+            if (rowItems.Count == 0 || rowItems.Count % rowItemsCount != 0)
             {
                 // Only reached when there is a remainder or the list is empty. The result is
                 // therefore between 1 and rowItemsCount.
-                var stubItemsCount = rowItemsCount - popularSiteItems.Count % rowItemsCount;
+                var stubItemsCount = rowItemsCount - rowItems.Count % rowItemsCount;
                 for (var i = 0; i < stubItemsCount; i++)
                 {
                     var stubItem = new RowItem
@@ -58,7 +58,7 @@ namespace WelsaZa.Services
                         BackgroundColor = (Color)Application.Current.Resources["PageBackgroundColor"],
                         ItemType = RowItemType.Stub
                     };
-                    popularSiteItems.Add(stubItem);
+                    rowItems.Add(stubItem);
                     // Stubs are cached too, so GetRowItemByGuid can resolve the stubs of the
                     // latest build. Each call creates new stubs with their own Guids.
                     RowItemsCache.Add(stubItem.Guid, stubItem);
@@ -331,16 +331,16 @@ namespace WelsaZa.Services
                         .First(p => p.ItemType == RowItemType.AddNewSite));
                 }
 
-                var remote = JsonObject.DeserializeFromString<PopularSitesReceived>(StorageService.PopularSites);
+                var popularSitesReceived = JsonObject.DeserializeFromString<PopularSitesReceived>(StorageService.PopularSites);
                 // When nothing can be deserialized, the grid still shows the add tile padded to a full
                 // row.
-                if (remote == null)
+                if (popularSitesReceived == null)
                 {
                     ComplementStub(itemList, rowItemsCount);
                     return itemList;
                 }
 
-                foreach (var item in remote.Data)
+                foreach (var item in popularSitesReceived.Data)
                 {
                     var popularSite = new RowItem
                     {

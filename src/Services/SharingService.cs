@@ -93,7 +93,7 @@ namespace WelsaZa.Services
         {
             // The server expects string keys and numeric state codes, so each state is sent as its
             // integer value in text.
-            var dict = sharePasswordsStatus.ToDictionary(s => s.Key.ToString() ?? "", s => ((int) s.Value).ToString() ?? "");
+            var dict = sharePasswordsStatus.ToDictionary(s => s.Key.ToString(), s => ((int) s.Value).ToString());
 
             // The server is told first; the local data is written only after this call returns
             // without throwing.
@@ -109,18 +109,18 @@ namespace WelsaZa.Services
             var updateSharePasswords = new List<BaseEntry>();
 
             // Подтверждаем принятые
-            var accepedtEntries = (
+            var acceptedEntries = (
                     await GetReceivedSharedPasswordEntries()
                 )
                 .Where(s => sharePasswordsStatus.Any(a => a.Key == s.Guid && a.Value == ShareState.Accepted))
                 .ToList();
 
-            updateSharePasswords.AddRange(accepedtEntries);
+            updateSharePasswords.AddRange(acceptedEntries);
 
             // Помечаем записи на удаление
             var deletedEntries = sharePasswordsStatus
                 .Where(s => s.Value == ShareState.Rejected)
-                .Select(s => BaseEntry.MakeDeleted(0, s.Key))
+                .Select(s => BaseEntry.MakeDeleted(BaseType.Password, s.Key))
                 .ToList();
             updateSharePasswords.AddRange(deletedEntries);
 
@@ -173,7 +173,7 @@ namespace WelsaZa.Services
             decryptedPasswordEntry.SenderEmail = new User(item.Iv).Email;
             decryptedPasswordEntry.Guid = item.Guid;
             decryptedPasswordEntry.Type = DirItemType.Item;
-            decryptedPasswordEntry.Action = 0;
+            decryptedPasswordEntry.Action = BaseAction.Normal;
             decryptedPasswordEntry.CanSeePassword = item.CanSeePassword;
 
             return decryptedPasswordEntry;
@@ -225,9 +225,7 @@ namespace WelsaZa.Services
                     return SharingJournalEntry.MakeDefault(timestamp);
                 }
 
-                var wrapper = new EntryWrapper<SharingJournalEntry>(json);
-                
-                return wrapper.Data;
+                return new EntryWrapper<SharingJournalEntry>(json).Data;
             }).ConfigureAwait(true);
         }
 
@@ -254,7 +252,7 @@ namespace WelsaZa.Services
 
             // The recipient list on the entry is the source of sharing status; the journal is not
             // read here.
-            return entry.Reсipients; // журнал больше не используется
+            return entry.Recipients; // журнал больше не используется
         }
 
 
@@ -270,8 +268,8 @@ namespace WelsaZa.Services
 
             // The recipient list is copied and cleared so the packed copy sent to the recipient
             // does not reveal who else the entry is shared with.
-            var recipients = new List<string>(passwordEntry.Reсipients);
-            passwordEntry.Reсipients.Clear();
+            var recipients = new List<string>(passwordEntry.Recipients);
+            passwordEntry.Recipients.Clear();
             await ApiService.SharePassword(new SharePasswordSent
             {
                 User = SettingsService.User.ToString(),
@@ -293,10 +291,10 @@ namespace WelsaZa.Services
             await UpdateSharedPasswordState(id, recipientUser, ShareState.Pending);
             
             // The list is restored after packing, and the new recipient is added only once.
-            passwordEntry.Reсipients = recipients;
-            if (!passwordEntry.Reсipients.Any(s => s == recipientUser.ToString()))
+            passwordEntry.Recipients = recipients;
+            if (!passwordEntry.Recipients.Any(s => s == recipientUser.ToString()))
             {
-                passwordEntry.Reсipients.Add(recipientUser.ToString());
+                passwordEntry.Recipients.Add(recipientUser.ToString());
             }
 
             await DataService.UpdateData(new List<BaseEntry> {passwordEntry});
@@ -327,7 +325,7 @@ namespace WelsaZa.Services
             var passwordEntry = await DataService.GetPasswordEntryByGuid(id);
             if (passwordEntry != null)
             {
-                passwordEntry.Reсipients.Remove(recipientUser.ToString());
+                passwordEntry.Recipients.Remove(recipientUser.ToString());
                 updateSharePasswords.Add(passwordEntry);
             }
 
@@ -353,47 +351,47 @@ namespace WelsaZa.Services
                 return retSharedPasswordStates;
             }
 
-            var recepients = entry.Reсipients;
+            var recipients = entry.Recipients;
 
-            if (recepients == null || recepients.Count == 0)
+            if (recipients == null || recipients.Count == 0)
             {
                 return retSharedPasswordStates;
             }
 
-            var psssStatus = await ApiService.GetSharedPasswordsState(new SharedPasswordsStateSent
+            var sharedPasswordsState = await ApiService.GetSharedPasswordsState(new SharedPasswordsStateSent
             {
                 User = SettingsService.User.ToString(),
                 Key = SettingsService.TransferKey,
                 Data = new List<Guid> {id},
-                Emails = recepients
+                Emails = recipients
             });
             
             // The server states are paired with recipients by position; extra states beyond the
             // recipient count are ignored.
-            for (var i = 0; i < psssStatus.Data.Count; i++)
+            for (var i = 0; i < sharedPasswordsState.Data.Count; i++)
             {
-                if (i >= recepients.Count) break;
+                if (i >= recipients.Count) break;
 
                 retSharedPasswordStates.Add(new SharedPasswordState
                 {
-                    Email = new User(recepients[i]).Email,
-                    State = (ShareState) psssStatus.Data[i]
+                    Email = new User(recipients[i]).Email,
+                    State = (ShareState) sharedPasswordsState.Data[i]
                 });
             }
 
             return retSharedPasswordStates;
         }
 
-        private async Task UpdateSharedPasswordState(Guid id, User recepient, ShareState status)
+        private async Task UpdateSharedPasswordState(Guid id, User recipient, ShareState status)
         {
             var journalEntry = await GetSharingJournalEntry();
             // At most one state is kept per recipient: any older state for the same user is
             // replaced by the new one.
             var senderList = journalEntry.With.GetOrDefault(id) ?? new List<SharingJournalEntry.SenderState>();
-            senderList.RemoveAll(s => new User(s.User).ToString() == recepient.ToString());
+            senderList.RemoveAll(s => new User(s.User).ToString() == recipient.ToString());
             senderList.Add(new SharingJournalEntry.SenderState
             {
-                User = recepient.ToString(),
+                User = recipient.ToString(),
                 State = (int) status
             });
             journalEntry.With[id] = senderList;
@@ -415,10 +413,7 @@ namespace WelsaZa.Services
                     TargetUsersList = new List<string> {recipientUser.ToString()}
                 });
                 
-                var keys = res.Data;
-                var key = keys[recipientUser.ToString()];
-
-                return key;
+                return res.Data[recipientUser.ToString()];
             }
             catch
             {
@@ -438,22 +433,22 @@ namespace WelsaZa.Services
             foreach (var entry in entries)
             {
                 // принят
-                if (entry.Action == 0)
+                if (entry.Action == BaseAction.Normal)
                 {
-                    var secondaryJournalEntry = (SharedPasswordEntry) entry;
+                    var sharedPasswordEntry = (SharedPasswordEntry) entry;
                     // Action 0 marks an accepted entry, which here is always a SharedPasswordEntry
                     // taken from the received list.
                     journal.By[entry.Guid] = new SharingJournalEntry.ReceiverState
                     {
-                        AllowSeePwd = secondaryJournalEntry.CanSeePassword,
+                        AllowSeePwd = sharedPasswordEntry.CanSeePassword,
                         UpdateDate = await ApiService.GetTimestampSec(),
                         Time = await ApiService.GetTimestampSec(),
-                        State = 1,
-                        User = new User(secondaryJournalEntry.SenderEmail)?.ToString() ?? ""
+                        State = (int) ShareState.Accepted,
+                        User = new User(sharedPasswordEntry.SenderEmail).ToString()
                     };
                 }
                 // не принят - удален
-                else if (entry.Action == 2)
+                else if (entry.Action == BaseAction.Deleted)
                 {
                     // Action 2 comes from BaseEntry.MakeDeleted for a rejected share; it keeps no
                     // sender or visibility flag.
@@ -461,7 +456,7 @@ namespace WelsaZa.Services
                     {
                         UpdateDate = await ApiService.GetTimestampSec(),
                         Time = await ApiService.GetTimestampSec(),
-                        State = 2
+                        State = (int) ShareState.Rejected
                     };
                 }
             }
@@ -476,13 +471,11 @@ namespace WelsaZa.Services
             {
                 // Layout matches Pack: a 24-character header, a 256-character RSA-wrapped AES key,
                 // then the AES ciphertext from offset 280.
-                var decryptedSharedPostKey = CryptoService.DecryptRSA(data.Substring(24, 256), privateKey);
+                var decryptedKey = CryptoService.DecryptRSA(data.Substring(24, 256), privateKey);
 
                 var iv = CryptoService.GenerateIv(sender);
-                var json = CryptoService.DecryptIt(data.Substring(280), decryptedSharedPostKey, iv);
-                var entryType = new T().PopulateFromJson<T>(json);
-
-                return entryType;
+                var json = CryptoService.DecryptIt(data.Substring(280), decryptedKey, iv);
+                return new T().PopulateFromJson<T>(json);
             }
             catch (Exception ex)
             {
@@ -493,15 +486,15 @@ namespace WelsaZa.Services
             }
         }
 
-        private string Pack(PasswordEntry password, string publicKey)
+        private string Pack(PasswordEntry passwordEntry, string publicKey)
         {
             var cryptKey = CryptoService.CreateRandomAes();
 
-            var dataForRecipient = CryptoService.EncryptRSA(cryptKey, publicKey);
-            var passwordForRecepient = EncryptPassword(password, cryptKey);
+            var encryptedKey = CryptoService.EncryptRSA(cryptKey, publicKey);
+            var passwordForRecipient = EncryptPassword(passwordEntry, cryptKey);
             // The fixed 24-character header comes first so that Unpack's offsets of 24 and 280
             // line up with the RSA block and payload.
-            return "000000020000040000010001" + dataForRecipient + passwordForRecepient;
+            return "000000020000040000010001" + encryptedKey + passwordForRecipient;
         }
 
         private string EncryptPassword(PasswordEntry passwordEntry, string cryptKey)
@@ -509,8 +502,7 @@ namespace WelsaZa.Services
             // The IV is derived from the sender, so the recipient rebuilds it from the sender user
             // carried in the item's Iv.
             var iv = CryptoService.GenerateIv(SettingsService.User);
-            var json = CryptoService.EncryptIt(passwordEntry.ToJson(), cryptKey, iv);
-            return json;
+            return CryptoService.EncryptIt(passwordEntry.ToJson(), cryptKey, iv);
         }
     }
 }

@@ -112,9 +112,9 @@ namespace WelsaZa.Services
             get
             {
                 // Missing or invalid text yields 0.
-                long.TryParse(GetValue(nameof(SleepDateTime)), out var sleepEnabled);
+                long.TryParse(GetValue(nameof(SleepDateTime)), out var sleepDateTime);
 
-                return sleepEnabled;
+                return sleepDateTime;
             }
             set => SetValue(nameof(SleepDateTime), value.ToString());
         }
@@ -164,8 +164,8 @@ namespace WelsaZa.Services
         {
             get
             {
-                bool.TryParse(GetValue(nameof(DevCacheEnabled)), out var attemp);
-                return attemp;
+                bool.TryParse(GetValue(nameof(DevCacheEnabled)), out var enabled);
+                return enabled;
             }
             set => SetValue(nameof(DevCacheEnabled), value.ToString());
         }
@@ -175,9 +175,9 @@ namespace WelsaZa.Services
         {
             get
             {
-                bool.TryParse(GetValue(nameof(DarkTheme)), out var attemp);
+                bool.TryParse(GetValue(nameof(DarkTheme)), out var enabled);
 
-                return attemp;
+                return enabled;
             }
             set => SetValue(nameof(DarkTheme), value.ToString());
         }
@@ -211,7 +211,7 @@ namespace WelsaZa.Services
             try
             {
                 // Waits for the write, so a GetValue right after sees the new value; write errors
-                // are swallowed as before.
+                // are swallowed.
                 SecureStorage.SetAsync(propertyName, propertyValue).Wait();
             }
             catch

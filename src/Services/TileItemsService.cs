@@ -267,13 +267,13 @@ namespace WelsaZa.Services
                     // Null storage content or content that cannot be parsed ends with a list holding
                     // only the "add new" tile. A parsed result whose Data is null would throw in the
                     // loop.
-                    var passwordsResult = JsonObject.DeserializeFromString<PopularSitesReceived>(_storageService.PopularSites);
-                    if (null == passwordsResult)
+                    var popularSitesReceived = JsonObject.DeserializeFromString<PopularSitesReceived>(_storageService.PopularSites);
+                    if (null == popularSitesReceived)
                     {
                         return tileItems;
                     }
 
-                    foreach (var item in passwordsResult.Data)
+                    foreach (var item in popularSitesReceived.Data)
                     {
                         TileItem tileItem = new TileItem
                         {

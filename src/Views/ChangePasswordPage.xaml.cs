@@ -219,7 +219,7 @@ namespace WelsaZa.Views
             try
             {
                 DialogsService.ShowLoadingDialog(AppResources.please_wait);
-                await DataService.GetDataItems(cryptoKey, transferKey);
+                await DataService.ReencryptDataItems(cryptoKey, transferKey);
 
                 SettingsService.TransferKey = transferKey;
                 SettingsService.CryptoKey = cryptoKey;

@@ -16,7 +16,7 @@ namespace WelsaZa.Models.JsonObjects
         public const int TypePassword = 0;
         public const int TypeCard = 2;
         public const int TypePasswordGeneratorSettings = 4;
-        public const int TypeUseSettings = 7;
+        public const int TypeUserSettings = 7;
         public const int TypeSharingJournal = 11;
         public const int TypeBankAccount = 12;
         public const int TypePersonalIDs = 13;

@@ -7,7 +7,7 @@ namespace WelsaZa.Models.JsonObjects
     {
         public const int Password = BaseEntry.TypePassword;
         public const int CreditCard = BaseEntry.TypeCard;
-        public const int SettingsUser = BaseEntry.TypeUseSettings;
+        public const int SettingsUser = BaseEntry.TypeUserSettings;
         public const int BankAccount = BaseEntry.TypeBankAccount;
         public const int PersonalIDs = BaseEntry.TypePersonalIDs;
     }

@@ -44,7 +44,7 @@ namespace WelsaZa.Models.JsonObjects
         public string PasswordType { get; set; }
 
         [JsonProperty("recipients")]
-        public List<string> Reсipients { get; set; } = new List<string>();
+        public List<string> Recipients { get; set; } = new List<string>();
 
         [JsonProperty("hostname")]
         public string Hostname

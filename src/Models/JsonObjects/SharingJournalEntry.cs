@@ -25,7 +25,7 @@ namespace WelsaZa.Models.JsonObjects
 	        return new SharingJournalEntry
 	        {
 	            Guid = DefaultGuid,
-	            Type = 11,
+	            Type = TypeSharingJournal,
 	            Time = timestamp,
                 With = new Dictionary<Guid, List<SenderState>>(),
                 By = new Dictionary<Guid, ReceiverState>(),

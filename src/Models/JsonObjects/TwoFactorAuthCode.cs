@@ -63,11 +63,8 @@ namespace WelsaZa.Models.JsonObjects
     [JsonObject(MemberSerialization.OptIn)]
     public class TwoFactorAuthCodeCheckWithTrustedSent : TwoFactorAuthCodeCheckSent
     {
-        /// <summary>
-        /// Property name is spelled Paltform; the JSON key is "platform".
-        /// </summary>
         [JsonProperty("platform")]
-        public string Paltform { get; set; }
+        public string Platform { get; set; }
 
 
         [JsonProperty("trustedTitle")]

@@ -34,7 +34,7 @@ namespace WelsaZa.Models.JsonObjects
 	        return new UserSettingsEntry
 	        {
 	            Guid = DefaultGuid,
-	            Type = 7,
+	            Type = TypeUserSettings,
                 CheckUpdates = true,
                 ExpirationShowed = new ExpirationShowed()
 	        };
@@ -54,7 +54,7 @@ namespace WelsaZa.Models.JsonObjects
 		/// Serialized under "privKey" alongside the other settings.
 		/// </summary>
 		[JsonProperty("privKey")]
-        public string PrivatevKey { get; set; }
+        public string PrivateKey { get; set; }
 
 
 		[JsonProperty("expiration_showed")]
