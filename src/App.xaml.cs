@@ -78,8 +78,7 @@ namespace WelsaZa
 
 			// The name starts with "WelsaZa", so ReadResource uses it as the full manifest name
 			// without searching.
-			var popularSitesFile = ReadResource("WelsaZa.Storage.PopularSites.txt");
-			storage.PopularSites = popularSitesFile;
+			storage.PopularSites = ReadResource("WelsaZa.Storage.PopularSites.txt");
 			// The session id is reset on every launch.
 			storage.SessionId = string.Empty;
 

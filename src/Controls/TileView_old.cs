@@ -101,8 +101,7 @@ namespace WelsaZa.Controls
                         // after 10 of edge margin. With a width of 400 and RowItemWidth 100,
                         // (400 - 10) / 110 gives 3. This is integer division, so a width narrower than
                         // one tile gives 0.
-                        var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
-                        RowItemsCount = calculatedRowItemsCount;
+                        RowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
 
                         // A count of 0 skips the rest, which would otherwise divide by zero, so the
                         // row width stays recorded but the template is left as it was.
@@ -121,8 +120,8 @@ namespace WelsaZa.Controls
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 // Row height is the tile height plus 10 of vertical gap.
-                                this.RowHeight = (int)RowItemWidth + 10;
-                                ReconnfigureListViewTemplate();
+                                this.RowHeight = RowItemWidth + 10;
+                                ReconfigureListViewTemplate();
                             });
                         }
                     }
@@ -145,8 +144,7 @@ namespace WelsaZa.Controls
                         RowWidth = pageWidth;
                         startRowItemWidth = startRowItemWidth == 0 ? RowItemWidth : startRowItemWidth;
 
-                        var calculatedRowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
-                        RowItemsCount = calculatedRowItemsCount;
+                        RowItemsCount = Convert.ToInt32(RowWidth - 10) / (startRowItemWidth + 10);
 
                         if (RowItemsCount != 0)
                         {
@@ -156,8 +154,8 @@ namespace WelsaZa.Controls
 
                             Device.BeginInvokeOnMainThread(() =>
                             {
-                                this.RowHeight = (int)RowItemWidth + 10;
-                                ReconnfigureListViewTemplate();
+                                this.RowHeight = RowItemWidth + 10;
+                                ReconfigureListViewTemplate();
                             });
                         }
                     }
@@ -165,18 +163,18 @@ namespace WelsaZa.Controls
             }).ConfigureAwait(true);
         }
 
-        void OnItmedTappedInernal(object sender, EventArgs e)
+        void OnItemTappedInternal(object sender, EventArgs e)
         {
-            var sendr = sender as ListRowItemContainer;
-            if (sendr != null)
+            var container = sender as ListRowItemContainer;
+            if (container != null)
             { 
                 // Tiles whose Guid binds to nothing or to Guid.Empty raise no event, so blank
                 // slots in a short last row cannot be tapped.
-                if (sendr.Guid == Guid.Empty)
+                if (container.Guid == Guid.Empty)
                 {
                     return;
                 }
-                OnItemTapped?.Invoke(sendr.Guid);
+                OnItemTapped?.Invoke(container.Guid);
             }
         }
 
@@ -185,7 +183,7 @@ namespace WelsaZa.Controls
         /// RowItems[i] of the row's data, so the row objects must expose at least that many
         /// entries.
         /// </summary>
-        void ReconnfigureListViewTemplate()
+        void ReconfigureListViewTemplate()
         {
             if (RowItemsCount <= 0)
             {
@@ -203,15 +201,15 @@ namespace WelsaZa.Controls
                 // One recognizer is shared by every tile in the row. The sender in the handler is
                 // the tapped container, and the tap is reported through its Guid.
                 var tapped = new TapGestureRecognizer();
-                tapped.Tapped += OnItmedTappedInernal;
+                tapped.Tapped += OnItemTappedInternal;
 
 
                 for (var i = 0; i < RowItemsCount; i++)
                 {
-                    var itemcontainer = new ListRowItemContainer { Spacing = 10, HeightRequest = RowItemWidth, WidthRequest = RowItemWidth, Orientation = StackOrientation.Vertical };
-                    itemcontainer.SetBinding(BackgroundColorProperty, $"RowItems[{i}].BackgroundColor");
-                    itemcontainer.SetBinding(ListRowItemContainer.GuidProperty, $"RowItems[{i}].Guid");
-                    itemcontainer.GestureRecognizers.Add(tapped);
+                    var itemContainer = new ListRowItemContainer { Spacing = 10, HeightRequest = RowItemWidth, WidthRequest = RowItemWidth, Orientation = StackOrientation.Vertical };
+                    itemContainer.SetBinding(BackgroundColorProperty, $"RowItems[{i}].BackgroundColor");
+                    itemContainer.SetBinding(ListRowItemContainer.GuidProperty, $"RowItems[{i}].Guid");
+                    itemContainer.GestureRecognizers.Add(tapped);
 
                     // The image is 60 smaller than the tile, leaving room for the 20 top margin
                     // and the caption below. It is downsampled to that size in pixels, not DIP.
@@ -227,7 +225,7 @@ namespace WelsaZa.Controls
                     };
                     image.SetBinding(FFImageLoading.Forms.CachedImage.SourceProperty, $"RowItems[{i}].ImageUrl");
                     image.SetBinding(IsVisibleProperty, $"RowItems[{i}].Visible");
-                    image.SetBinding(FFImageLoading.Forms.CachedImage.TransformationsProperty, $"RowItems[{i}].TintTransormation");
+                    image.SetBinding(FFImageLoading.Forms.CachedImage.TransformationsProperty, $"RowItems[{i}].TintTransformation");
 
                     var square = new StackLayout
                     {
@@ -248,8 +246,8 @@ namespace WelsaZa.Controls
                     label.SetBinding(IsVisibleProperty, $"RowItems[{i}].Visible");
 
                     
-                    itemcontainer.Children.Add(square);
-                    itemcontainer.Children.Add(label);
+                    itemContainer.Children.Add(square);
+                    itemContainer.Children.Add(label);
 
                     var wrapper = new Frame
                     {
@@ -257,7 +255,7 @@ namespace WelsaZa.Controls
                         HeightRequest = RowItemWidth,
                         Padding = new Thickness(1),
                         CornerRadius = 10,
-                        Content = itemcontainer,
+                        Content = itemContainer,
                         HasShadow = false,
                         IsClippedToBounds = true,
                     };

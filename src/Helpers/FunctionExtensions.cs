@@ -18,13 +18,13 @@ namespace WelsaZa.Helpers
         public static Func<T, T2, Task> ToSequence<T, T2>(this Func<T, T2, Task> instance)
         {
             var alreadyCalled = false;
-            var stack = new Queue<Tuple<T, T2>>();
+            var pending = new Queue<Tuple<T, T2>>();
             return async (a, b) =>
             {
                 // Clearing first keeps only the newest arguments, so calls A, B, C during a run
                 // leave only C to follow.
-                stack.Clear();
-                stack.Enqueue(Tuple.Create(a, b));
+                pending.Clear();
+                pending.Enqueue(Tuple.Create(a, b));
 
                 if (alreadyCalled)
                 {
@@ -34,10 +34,10 @@ namespace WelsaZa.Helpers
                 alreadyCalled = true;
                 try
                 {
-                    while (stack.Count > 0)
+                    while (pending.Count > 0)
                     {
-                        var word = stack.Dequeue();
-                        await instance.Invoke(word.Item1, word.Item2);
+                        var args = pending.Dequeue();
+                        await instance.Invoke(args.Item1, args.Item2);
                     }
                 }
                 finally
@@ -53,11 +53,11 @@ namespace WelsaZa.Helpers
         public static Func<T, Task> ToSequence<T>(this Func<T, Task> instance)
         {
             var alreadyCalled = false;
-            var stack = new Queue<T>();
+            var pending = new Queue<T>();
             return async newWork =>
             {
-                stack.Clear();
-                stack.Enqueue(newWork);
+                pending.Clear();
+                pending.Enqueue(newWork);
 
                 if (alreadyCalled)
                 {
@@ -67,9 +67,9 @@ namespace WelsaZa.Helpers
                 alreadyCalled = true;
                 try
                 {
-                    while (stack.Count > 0)
+                    while (pending.Count > 0)
                     {
-                        await instance.Invoke(stack.Dequeue());
+                        await instance.Invoke(pending.Dequeue());
                     }
                 }
                 finally
@@ -143,17 +143,17 @@ namespace WelsaZa.Helpers
         /// Drops calls made while one is still running: they return default(TR) at once instead of
         /// waiting.
         /// </summary>
-        public static Func<T, Task<TR>> ToBlockParallerInvoke<T, TR>(this Func<T, Task<TR>> f)
+        public static Func<T, Task<TR>> ToBlockParallelInvoke<T, TR>(this Func<T, Task<TR>> f)
         {
-            var isShowed = false;
+            var isRunning = false;
             return async s =>
             {
-                if (isShowed)
+                if (isRunning)
                 {
                     return default;
                 }
 
-                isShowed = true;
+                isRunning = true;
 
                 try
                 {
@@ -162,7 +162,7 @@ namespace WelsaZa.Helpers
                 finally
                 {
                     // In finally so a throwing call still unblocks later calls.
-                    isShowed = false;
+                    isRunning = false;
                 }
             };
         }

@@ -19,10 +19,10 @@ namespace WelsaZa.Helpers
 
         public static string ToJson(this object instance)
         {
-            var jsonString = new StringWriter();
+            var writer = new StringWriter();
             var serializer = new JsonSerializer();
-            serializer.Serialize(jsonString, instance);
-            return jsonString.ToString();
+            serializer.Serialize(writer, instance);
+            return writer.ToString();
         }
 
         /// <summary>
@@ -31,10 +31,10 @@ namespace WelsaZa.Helpers
         /// </summary>
         public static string ToJson(this BaseEntry instance)
         {
-            var jsonString = new StringWriter();
+            var writer = new StringWriter();
             var serializer = new JsonSerializer();
-            serializer.Serialize(jsonString, instance);
-            return jsonString.ToString();
+            serializer.Serialize(writer, instance);
+            return writer.ToString();
         }
     }
 }

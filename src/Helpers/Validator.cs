@@ -8,7 +8,7 @@ namespace WelsaZa.Helpers
         public static bool IsValidCardNumber(string cardNumber)
         {
             // Exactly 16 digits; no checksum is done and spaces or dashes fail. Throws on null.
-            return cardNumber.Length == 16 && cardNumber.Cast<char>().All(char.IsDigit);
+            return cardNumber.Length == 16 && cardNumber.All(char.IsDigit);
         }
 
         public static bool IsValidUrl(string url)
@@ -35,10 +35,10 @@ namespace WelsaZa.Helpers
             return value != null && value.Contains("@");
         }
 
-        public static bool HasMinLength(string value, int minHeight)
+        public static bool HasMinLength(string value, int minLength)
         {
-            // A null value gives null >= minHeight, which is false.
-            return value?.Trim().Length >= minHeight;
+            // A null value gives null >= minLength, which is false.
+            return value?.Trim().Length >= minLength;
         }
     }
 }

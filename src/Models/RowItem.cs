@@ -23,17 +23,17 @@ namespace WelsaZa.Models
 
         public bool Visible { get; set; }
 
-        private List<FFImageLoading.Work.ITransformation> _tintTransormationList = new List<FFImageLoading.Work.ITransformation>();
+        private List<FFImageLoading.Work.ITransformation> _tintTransformationList = new List<FFImageLoading.Work.ITransformation>();
 
-        public List<FFImageLoading.Work.ITransformation> TintTransormation
+        public List<FFImageLoading.Work.ITransformation> TintTransformation
         {
             get
             {
                 // A filled list is returned as is, so the tint is built once per row. The colour
                 // is not refreshed if the resource changes later.
-                if (_tintTransormationList.Count > 0)
+                if (_tintTransformationList.Count > 0)
                 {
-                    return _tintTransormationList;
+                    return _tintTransformationList;
                 }
 
                 // Only the setting-style rows listed here get a solid tint in the title colour.
@@ -48,13 +48,13 @@ namespace WelsaZa.Models
                     case RowItemType.Connected:
                     case RowItemType.About:
                     case RowItemType.WatchTutorial:
-                        _tintTransormationList.Add(new TintTransformation
+                        _tintTransformationList.Add(new TintTransformation
                         {
                             EnableSolidColor = true,
                             HexColor = ((Color) Application.Current.Resources["RowItemTitleColor"]).ToHex()
                         });
 
-                        return _tintTransormationList;
+                        return _tintTransformationList;
                     default:
                         return null;
                 }
@@ -62,7 +62,7 @@ namespace WelsaZa.Models
 
             private set
             {
-                _tintTransormationList = value;
+                _tintTransformationList = value;
             }
         }
 

@@ -43,12 +43,12 @@ namespace WelsaZa.Models.JsonObjects
         /// Builds a tombstone with only type, guid and delete action set; time stays zero unless
         /// the caller sets it.
         /// </summary>
-        public static BaseEntry MakeDeleted(int type, Guid s)
+        public static BaseEntry MakeDeleted(int type, Guid guid)
         {
             return new BaseEntry
             {
                 Type = type,
-                Guid = s,
+                Guid = guid,
                 Action = ActionDelete
             };
         }

@@ -69,13 +69,13 @@ namespace WelsaZa.Models.JsonObjects
                 {
                     // Only one or two words are taken; three or more leave both names unchanged,
                     // and one word keeps the old last name.
-                    var result = value.Trim().Split(' ');
-                    if (result.Length == 1)
-                        FirstName = result[0];
-                    if (result.Length == 2)
+                    var nameParts = value.Trim().Split(' ');
+                    if (nameParts.Length == 1)
+                        FirstName = nameParts[0];
+                    if (nameParts.Length == 2)
                     {
-                        FirstName = result[0];
-                        LastName = result[1];
+                        FirstName = nameParts[0];
+                        LastName = nameParts[1];
                     }
                 }
             }
@@ -86,13 +86,13 @@ namespace WelsaZa.Models.JsonObjects
         /// </summary>
         public class Builder
         {
-            private readonly CreditCardEntry creaditCardEntry = new CreditCardEntry();
+            private readonly CreditCardEntry creditCardEntry = new CreditCardEntry();
 
             public Builder SetTitle(string title)
             {
                 if (string.IsNullOrWhiteSpace(title))
                     throw new CreditCardException(CreditCardException.Errors.AllFieldsRequired);
-                creaditCardEntry.Title = title.Trim();
+                creditCardEntry.Title = title.Trim();
                 return this;
             }
 
@@ -103,8 +103,8 @@ namespace WelsaZa.Models.JsonObjects
                 var match = cardholderName.Trim().Let(s => new Regex("^([A-Za-z]+) ([A-Za-z]+)$").Match(s) );
                 if(!match.Success) throw new CreditCardException(CreditCardException.Errors.InvalidCardholder);
                 
-                creaditCardEntry.FirstName = match.Groups[1].Value;
-                creaditCardEntry.LastName = match.Groups[2].Value;
+                creditCardEntry.FirstName = match.Groups[1].Value;
+                creditCardEntry.LastName = match.Groups[2].Value;
                 return this;
             }
 
@@ -126,8 +126,8 @@ namespace WelsaZa.Models.JsonObjects
                 if (!Regex.IsMatch(cardNumber, "\\d+"))
                     throw new CreditCardException(CreditCardException.Errors.InvalidCardNumber);
 
-                creaditCardEntry.CardNumber = cardNumber;
-                creaditCardEntry.CardTypeInt = (int)creditCardType;
+                creditCardEntry.CardNumber = cardNumber;
+                creditCardEntry.CardTypeInt = (int)creditCardType;
                 return this;
             }
 
@@ -136,8 +136,8 @@ namespace WelsaZa.Models.JsonObjects
             /// </summary>
             public Builder SetExpire(int expireMonth, int expireYear)
             {
-                creaditCardEntry.ExpireMonthInt = expireMonth;
-                creaditCardEntry.ExpireYearInt = expireYear;
+                creditCardEntry.ExpireMonthInt = expireMonth;
+                creditCardEntry.ExpireYearInt = expireYear;
                 return this;
             }
 
@@ -147,14 +147,13 @@ namespace WelsaZa.Models.JsonObjects
                 // builder.
                 if(string.IsNullOrEmpty(cardSecCodeInput))
                     return this;
-                var number = cardSecCodeInput.Trim();
-                creaditCardEntry.CardSecCode = number;
+                creditCardEntry.CardSecCode = cardSecCodeInput.Trim();
                 return this;
             }
 
             public CreditCardEntry Card()
             {
-                return creaditCardEntry;
+                return creditCardEntry;
             }
         }
     }

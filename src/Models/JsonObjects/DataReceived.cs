@@ -40,9 +40,8 @@ namespace WelsaZa.Models.JsonObjects
             {
                 get
                 {
-                    var result = Guid.Empty;
-                    return Guid.TryParse(GuidString, out result)
-                        ? result
+                    return Guid.TryParse(GuidString, out var guid)
+                        ? guid
                         : Guid.Empty;
                 }
                 // Setting writes the standard hyphenated form back to GuidString.
