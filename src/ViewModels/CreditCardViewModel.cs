@@ -389,13 +389,13 @@ namespace WelsaZa.ViewModels
             CreditCardEntry = creditCardEntry;
 
             // Заполняем список годов для пикера
-            for (int p = 2010; p < DateTime.Today.Year + 20; p++)
+            for (int year = 2010; year < DateTime.Today.Year + 20; year++)
             {
                 // Fills 2010 through the year 19 years from now, so a card's expiry can be picked.
                 Years.Add(new Year()
                 {
-                    Name = string.Format("{0}", p),
-                    Number = p,
+                    Name = string.Format("{0}", year),
+                    Number = year,
                 });
             }
 
@@ -512,7 +512,7 @@ namespace WelsaZa.ViewModels
             DialogsService.ShowLoadingDialog(AppResources.please_wait);
             int expireYearInt = SelectedYear.Number;
             int expireMonthInt = SelectedMonth.Number;
-            CreditCardType cardTypeInt = SelectedCardType.CreditCardType;
+            CreditCardType cardType = SelectedCardType.CreditCardType;
 
             CreditCardEntry creditCardEntry = null;
 
@@ -521,7 +521,7 @@ namespace WelsaZa.ViewModels
                 creditCardEntry = new CreditCardEntry.Builder()
                     .SetTitle(CreditCardEntry.Title)
                     .SetHolderName(CreditCardEntry.CardholderName)
-                    .SetNumber(CreditCardEntry.CardNumber, cardTypeInt)
+                    .SetNumber(CreditCardEntry.CardNumber, cardType)
                     .SetSecureCode(CreditCardEntry.CardSecCode)
                     .SetExpire(expireMonthInt, expireYearInt)
                     .Card();

@@ -333,13 +333,13 @@ namespace WelsaZa.ViewModels
         {
             // Confirmation comes first, and declining returns before the loading dialog or any
             // delete call. The entry's title is quoted in the prompt.
-            bool result = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
+            bool confirmed = await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(
                 "Delete password",
                 AppResources.confirm_to_delete_password + " \"" + this.PasswordEntry.Title + "\"",
                 AppResources.yes,
                 AppResources.no).ConfigureAwait(true);
 
-            if (!result) return;
+            if (!confirmed) return;
 
             try
             {

@@ -31,7 +31,7 @@ namespace WelsaZa.ViewModels
     /// </summary>
     public class SettingsViewModel : BaseViewModel
     {
-        private bool screenshotsBlocking;
+        private bool screenshotsEnable;
         private bool emailRemembering;
         private bool oneClickLogin;
         private bool autoLock;
@@ -44,13 +44,13 @@ namespace WelsaZa.ViewModels
         /// Bound to the screenshots switch. The page stores it as StorageService.ScreenshotsEnable
         /// and passes that to IPlatform.SetScreenshotsEnable, so on means screenshots are allowed.
         /// </summary>
-        public bool ScreenshotsBlocking
+        public bool ScreenshotsEnable
         {
-            get => screenshotsBlocking;
+            get => screenshotsEnable;
             set
             {
-                if (Equals(screenshotsBlocking, value)) return;
-                screenshotsBlocking = value;
+                if (Equals(screenshotsEnable, value)) return;
+                screenshotsEnable = value;
                 OnPropertyChanged();
             }
         }
@@ -191,7 +191,7 @@ namespace WelsaZa.ViewModels
             CmpModalDialogVisible = false;
             MasterPassword = string.Empty;
 
-            ScreenshotsBlocking = StorageService.ScreenshotsEnable;
+            ScreenshotsEnable = StorageService.ScreenshotsEnable;
             EmailRemembering = StorageService.EmailRemember;
             OneClickLogin = StorageService.OneClickLogin;
             AutoLock = StorageService.AutoLockEnable;

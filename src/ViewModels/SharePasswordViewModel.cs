@@ -47,7 +47,7 @@ namespace WelsaZa.ViewModels
             }
         }
 
-        public Guid PassowrdId { get; }
+        public Guid PasswordId { get; }
 
         public string SectionTitle
         {
@@ -68,7 +68,7 @@ namespace WelsaZa.ViewModels
 
         public SharePasswordViewModel(string passwordTitle, Guid passwordId)
         {
-            PassowrdId = passwordId;
+            PasswordId = passwordId;
             PasswordTitle = passwordTitle;
             Title = PasswordTitle;
 
@@ -93,13 +93,13 @@ namespace WelsaZa.ViewModels
                 // ShowPassword is passed through with the request, along with the recipient and
                 // password.
                 await SharingService.SharePassword(new User(Email),
-                                                   PassowrdId,
+                                                   PasswordId,
                                                    ShowPassword);
                 DialogsService.HideLoadingDialog();
                 // On success the recipient list for this password is pushed on top of the form, so
                 // the new recipient is visible.
                 await Application.Current.MainPage
-                                 .Navigation.PushAsync(new SharedWithPage(PasswordTitle, PassowrdId))
+                                 .Navigation.PushAsync(new SharedWithPage(PasswordTitle, PasswordId))
                                  .ConfigureAwait(true);
             }
             catch (UserNotRegisteredException ex)

@@ -85,19 +85,17 @@ namespace WelsaZa.ViewModels
                                 // The local data is fetched before the received shares are asked
                                 // for; the result is not used here.
                                 await DataService.GetData().ConfigureAwait(true);
-                                var list = await SharingService.GetReceivedSharedPasswordEntries()
-                                                               .ConfigureAwait(true);
-
                                 // The flat list is kept because the row commands filter it again
                                 // by sender when opened, so it must not be replaced by the grouped
                                 // list.
-                                SharedPasswordEntries = list;
+                                SharedPasswordEntries = await SharingService.GetReceivedSharedPasswordEntries()
+                                                                            .ConfigureAwait(true);
 
                                 // Grouping is by exact SenderEmail string, so two spellings of one
                                 // address that differ in case form two rows. Three entries from
                                 // one sender and one from another give two rows with Count 3 and
                                 // 1, sorted by e-mail.
-                                var sharedPasswordEntries = SharedPasswordEntries.GroupBy(s => s.SenderEmail)
+                                var userPasswordSharings = SharedPasswordEntries.GroupBy(s => s.SenderEmail)
                                                                                  .Select(s => new UserPasswordSharing
                                                                                                   {
                                                                                                       Email = s.Key,
@@ -111,10 +109,9 @@ namespace WelsaZa.ViewModels
 
                                 await Device.InvokeOnMainThreadAsync(() =>
                                 {
-                                    foreach (var userSharedPassword in sharedPasswordEntries)
+                                    foreach (var userPasswordSharing in userPasswordSharings)
                                     {
-                                        var item = new ItemViewModel(userSharedPassword, this);
-                                        Items.Add(item);
+                                        Items.Add(new ItemViewModel(userPasswordSharing, this));
                                     }
                                 });
                             }

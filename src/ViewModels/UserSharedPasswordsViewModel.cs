@@ -23,8 +23,8 @@ namespace WelsaZa.ViewModels {
 
 			internal System.Guid Id { get; }
 		}
-		private WelsaZa.Services.DialogsService DialogsService { get; } = Splat.DependencyResolverMixins.GetService<WelsaZa.Services.DialogsService>(Splat.Locator.Current, (string)(null));
-		private WelsaZa.Services.SharingService SharingService { get; } = Splat.DependencyResolverMixins.GetService<WelsaZa.Services.SharingService>(Splat.Locator.Current, (string)(null));
+		private WelsaZa.Services.DialogsService DialogsService { get; } = Splat.DependencyResolverMixins.GetService<WelsaZa.Services.DialogsService>(Splat.Locator.Current);
+		private WelsaZa.Services.SharingService SharingService { get; } = Splat.DependencyResolverMixins.GetService<WelsaZa.Services.SharingService>(Splat.Locator.Current);
 		public UserSharedPasswordsViewModel(System.Collections.Generic.List<WelsaZa.Models.JsonObjects.PasswordEntry> passwordEntries) {
 			PasswordEntries = passwordEntries;
 			AcceptCommand = new Xamarin.Forms.Command(async () => await ExecuteAcceptCommand());

@@ -222,11 +222,8 @@ namespace WelsaZa.ViewModels {
 			}
 		}
 
-		/// <summary>
-		/// The first parameter is stored as DataService.
-		/// </summary>
-		public WalletViewModel(WelsaZa.Services.DataService dateService, WelsaZa.Services.TileItemsService tileItemsService, WelsaZa.Services.RowItemsService rowItemsService, WelsaZa.Services.DialogsService dialogsService) {
-			DataService = dateService;
+		public WalletViewModel(WelsaZa.Services.DataService dataService, WelsaZa.Services.TileItemsService tileItemsService, WelsaZa.Services.RowItemsService rowItemsService, WelsaZa.Services.DialogsService dialogsService) {
+			DataService = dataService;
 			TileItemsService = tileItemsService;
 			RowItemsService = rowItemsService;
 			DialogsService = dialogsService;

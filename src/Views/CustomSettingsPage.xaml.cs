@@ -35,7 +35,7 @@ namespace WelsaZa.Views
             ViewModel.UpdateSettingsPage();
         }
 
-        private void OpenIntervalsPickerCommand(object sender, EventArgs args)
+        private void OpenIntervalsPicker(object sender, EventArgs args)
         {
             // Focus on a picker that already has focus would not reopen it, so focus is dropped
             // first.
@@ -75,7 +75,7 @@ namespace WelsaZa.Views
             Launcher.OpenAsync(new Uri(PlatformConstants.Feedback));
         }
 
-        private void OnScreenshotsBlockingSwitchToggled(object sender, ToggledEventArgs e)
+        private void OnScreenshotsEnableSwitchToggled(object sender, ToggledEventArgs e)
         {
             var platform = DependencyService.Get<IPlatform>();
             // Without a registered IPlatform, neither the stored value nor the platform setting
@@ -84,7 +84,7 @@ namespace WelsaZa.Views
             {
                 // The value is stored first and then applied from storage, so the stored and
                 // applied values always agree.
-                StorageService.ScreenshotsEnable = ViewModel.ScreenshotsBlocking;
+                StorageService.ScreenshotsEnable = ViewModel.ScreenshotsEnable;
                 platform.SetScreenshotsEnable(StorageService.ScreenshotsEnable);
             }
         }

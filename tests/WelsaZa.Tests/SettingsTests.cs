@@ -167,8 +167,8 @@ namespace WelsaZa.Tests
             await fixture.SignUp(Password);
             var viewModel = ViewModelOf(OpenSettings());
 
-            var allowed = !viewModel.ScreenshotsBlocking;
-            viewModel.ScreenshotsBlocking = allowed;
+            var allowed = !viewModel.ScreenshotsEnable;
+            viewModel.ScreenshotsEnable = allowed;
 
             Assert.Equal(allowed, Phone.Platform.ScreenshotsEnabled);
             Assert.Equal(allowed, Storage.ScreenshotsEnable);

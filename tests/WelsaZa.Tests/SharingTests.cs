@@ -119,7 +119,7 @@ namespace WelsaZa.Tests
             recipients.Single().CancelCommand.Execute(null);
 
             // With no recipient left, the list goes on to the share page.
-            Assert.Equal(cancelled.Guid, ((SharePasswordViewModel)Phone.WaitForPage<SharePasswordPage>().BindingContext).PassowrdId);
+            Assert.Equal(cancelled.Guid, ((SharePasswordViewModel)Phone.WaitForPage<SharePasswordPage>().BindingContext).PasswordId);
             lock (recipientsChanged)
                 Assert.Equal(new[] { true }, recipientsChanged);
             lock (fixture.State)
