@@ -22,7 +22,7 @@ namespace WelsaZa.Views
     public partial class BrowserPage : ContentPage
     {
         private Command expandSlidingPanelCommand;
-        private Command collapeSlidingPanelCommand;
+        private Command collapseSlidingPanelCommand;
         private BrowserViewModel viewModel;
 
         public Command ExpandSlidingPanelCommand
@@ -39,17 +39,17 @@ namespace WelsaZa.Views
             }
         }
 
-        public Command CollapeSlidingPanelCommand
+        public Command CollapseSlidingPanelCommand
         {
-            get { return collapeSlidingPanelCommand; }
+            get { return collapseSlidingPanelCommand; }
             set
             {
-                if (Equals(collapeSlidingPanelCommand, value))
+                if (Equals(collapseSlidingPanelCommand, value))
                 {
                     return;
                 }
-                collapeSlidingPanelCommand = value;
-                OnPropertyChanged(nameof(CollapeSlidingPanelCommand));
+                collapseSlidingPanelCommand = value;
+                OnPropertyChanged(nameof(CollapseSlidingPanelCommand));
             }
         }
 
@@ -60,7 +60,7 @@ namespace WelsaZa.Views
             NavigationBar.BindingContext = BindingContext;
             SizeChanged += OnSizeChanged;
             ExpandSlidingPanelCommand = new Command(async () => await ExecuteExpandSlidingPanelCommand());
-            CollapeSlidingPanelCommand = new Command(async () => await ExecuteCollapseSlidingPanelCommand());
+            CollapseSlidingPanelCommand = new Command(async () => await ExecuteCollapseSlidingPanelCommand());
         }
 
         protected async override void OnAppearing()
@@ -142,7 +142,7 @@ namespace WelsaZa.Views
             await LoadingStackLayout.FadeTo(0, 300, Easing.SinIn);
 
             SlidingPanelListView.Opacity = 0;
-            Action<double> hightChange = (input) => SlidingPanelListView.HeightRequest = input;
+            Action<double> heightChange = (input) => SlidingPanelListView.HeightRequest = input;
             double start = 0;
             double end = SlidingPanelListView.RowHeight * ViewModel.BSPMenuItems.Count;
 
@@ -155,7 +155,7 @@ namespace WelsaZa.Views
             uint length = 500;
             Easing easing = Easing.SinIn;
 
-            SlidingPanelListView.Animate("hight_change", hightChange, start, end, rate, length, easing);
+            SlidingPanelListView.Animate("height_change", heightChange, start, end, rate, length, easing);
             SlidingPanelListView.IsVisible = true;
             await SlidingPanelListView.FadeTo(1, 600, Easing.SinIn);
 
@@ -179,7 +179,6 @@ namespace WelsaZa.Views
             }
 
             await ExecuteCollapseSlidingPanelCommand();
-            var platform = DependencyService.Get<IPlatform>();
             if (e.SelectedItem is BSPMenuItem item)
             {
                 await ViewModel.OnBSPMenuItemSelected(item);

@@ -158,22 +158,22 @@ namespace WelsaZa.Views
             }
         }
 
-        public string ComfirmNewPassword
+        public string ConfirmNewPassword
         {
-            get => comfirmNewPassword;
+            get => confirmNewPassword;
             set
             {
-                if (string.Equals(comfirmNewPassword, value, StringComparison.Ordinal))
+                if (string.Equals(confirmNewPassword, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                comfirmNewPassword = value;
-                OnPropertyChanged(nameof(ComfirmNewPassword));
+                confirmNewPassword = value;
+                OnPropertyChanged(nameof(ConfirmNewPassword));
             }
         }
 
         private string password = string.Empty;
-        private string comfirmNewPassword = string.Empty;
+        private string confirmNewPassword = string.Empty;
 
         public ChangePasswordPage()
         {
@@ -202,10 +202,10 @@ namespace WelsaZa.Views
 
                 if (oldTransferKey != SettingsService.TransferKey)
                     throw new Exception(AppResources.wrong_current_password);
-                if (SecurePasswordViewModel.Password != ComfirmNewPassword)
+                if (SecurePasswordViewModel.Password != ConfirmNewPassword)
                     throw new Exception(AppResources.passwords_dont_match);
 
-                await SaveNewPasswordCommand(newCryptoKey, newTransferKey);
+                await SaveNewPassword(newCryptoKey, newTransferKey);
             }
             catch (Exception exception)
             {
@@ -214,7 +214,7 @@ namespace WelsaZa.Views
             }
         }
 
-        private async Task SaveNewPasswordCommand(string cryptoKey, string transferKey)
+        private async Task SaveNewPassword(string cryptoKey, string transferKey)
         {
             try
             {

@@ -29,14 +29,14 @@ namespace WelsaZa.Views
 
             // The parameterless constructor needs a placeholder entry with CreditCardPageType.None
             // so the page still has a view model.
-            var unknowtype = new CreditCardEntry() { Title = "Unknow credit card" };
+            var placeholderEntry = new CreditCardEntry() { Title = "Unknow credit card" };
 
-            ViewModel = new CreditCardViewModel(unknowtype, CreditCardPageType.None);
+            ViewModel = new CreditCardViewModel(placeholderEntry, CreditCardPageType.None);
 
             BindingContext = ViewModel;
         }
 
-        private void OpenCardTypesPickerCommand(object sender, EventArgs args)
+        private void OpenCardTypesPicker(object sender, EventArgs args)
         {
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -13,26 +13,26 @@ namespace WelsaZa.Views
         /// CachedImage.Transformations on MonkeyCacheImage is bound to this property by name in the
         /// constructor.
         /// </summary>
-        public List<ITransformation> TintTransformatons_property
+        public List<ITransformation> TintTransformations
         {
-            get { return tintTransformatons_property; }
+            get { return tintTransformations; }
 
             set
             {
                 // This is a reference check, so Add on the current list raises no change. Only
                 // assigning a new list makes the image reapply its tint.
-                if (tintTransformatons_property == value)
+                if (tintTransformations == value)
                 {
                     return;
                 }
 
-                tintTransformatons_property = value;
+                tintTransformations = value;
 
                 OnPropertyChanged();
             }
         }
 
-        private List<ITransformation> tintTransformatons_property = new List<ITransformation>();
+        private List<ITransformation> tintTransformations = new List<ITransformation>();
 
         public Command SwapIconViewCommand
         {
@@ -61,11 +61,11 @@ namespace WelsaZa.Views
 
             // The first tint is added to the existing list before the binding is created, so it is
             // present when the binding first reads the property.
-            TintTransformatons_property.Add(new TintTransformation { EnableSolidColor = true, HexColor = "#FF6700FF" });
+            TintTransformations.Add(new TintTransformation { EnableSolidColor = true, HexColor = "#FF6700FF" });
 
             // The path string must match the property name exactly. The source is the page itself,
             // set as BindingContext above.
-            MonkeyCacheImage.SetBinding(FFImageLoading.Forms.CachedImage.TransformationsProperty, "TintTransformatons_property");
+            MonkeyCacheImage.SetBinding(FFImageLoading.Forms.CachedImage.TransformationsProperty, "TintTransformations");
 
             SwapIconViewCommand = new Command(async () =>
             {
@@ -77,9 +77,7 @@ namespace WelsaZa.Views
         {
             // A fresh list is needed here; changing the old list in place would pass the reference
             // check and never notify the image.
-            var tint_transofrmations = new List<ITransformation>() { new TintTransformation { EnableSolidColor = true, HexColor = "#FF1313" } };
-
-            TintTransformatons_property = tint_transofrmations;
+            TintTransformations = new List<ITransformation>() { new TintTransformation { EnableSolidColor = true, HexColor = "#FF1313" } };
 
             await Task.CompletedTask;
         }

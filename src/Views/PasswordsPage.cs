@@ -27,7 +27,7 @@ namespace WelsaZa.Views
     public partial class PasswordsPage : ContentPage
     {
         private Command expandSlidingPanelCommand;
-        private Command collapeSlidingPanelCommand;
+        private Command collapseSlidingPanelCommand;
         private string slidingPanelTitle;
         private PasswordsViewModel viewModel;
 
@@ -54,15 +54,15 @@ namespace WelsaZa.Views
                 OnPropertyChanged();
             }
         }
-        public Command CollapeSlidingPanelCommand
+        public Command CollapseSlidingPanelCommand
         {
-            get => collapeSlidingPanelCommand;
+            get => collapseSlidingPanelCommand;
             set
             {
-                if (Equals(collapeSlidingPanelCommand, value))
+                if (Equals(collapseSlidingPanelCommand, value))
                     return;
 
-                collapeSlidingPanelCommand = value;
+                collapseSlidingPanelCommand = value;
                 OnPropertyChanged();
             }
         }
@@ -97,7 +97,7 @@ namespace WelsaZa.Views
             // The handlers resume on the UI thread because they animate views; the commands exist
             // so XAML can bind to them.
             ExpandSlidingPanelCommand = new Command(async () => await ExecuteExpandSlidingPanelCommand().ConfigureAwait(true));
-            CollapeSlidingPanelCommand = new Command(async () => await ExecuteCollapseSlidingPanelCommand().ConfigureAwait(true));
+            CollapseSlidingPanelCommand = new Command(async () => await ExecuteCollapseSlidingPanelCommand().ConfigureAwait(true));
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace WelsaZa.Views
 
             // Expand and collapse share the same 300 ms length so the backdrop fade and panel
             // slide finish together.
-            var finishTime = (uint)300;
+            uint finishTime = 300;
 
             // Slides the panel up until its bottom edge meets the page bottom while the backdrop
             // fades in.
@@ -313,7 +313,7 @@ namespace WelsaZa.Views
         }
         private async Task ExecuteCollapseSlidingPanelCommand()
         {
-            var finishTime = (uint)300;
+            uint finishTime = 300;
 
             await Task.WhenAll(
                     SlidingPanel.TranslateTo(0, Height - SlidingPanel.Y, finishTime, Easing.SinIn),
@@ -360,10 +360,8 @@ namespace WelsaZa.Views
                     case SlidingPanelMenuItemType.View:
                         // View and Edit open the same page type; View differs only in being
                         // offered for shared entries.
-                        var passwordPageType = PasswordPageType.Edit;
-
                         await Navigation
-                            .PushAsync(new PasswordPage(new PasswordViewModel(slidingPanelMenuItem.PasswordEntry, passwordPageType)))
+                            .PushAsync(new PasswordPage(new PasswordViewModel(slidingPanelMenuItem.PasswordEntry, PasswordPageType.Edit)))
                             .ConfigureAwait(true);
 
                         break;
@@ -373,9 +371,9 @@ namespace WelsaZa.Views
                         var sharedStatus = await SharingService.GetSharedStatusBy(slidingPanelMenuItem.PasswordEntry.Guid).ConfigureAwait(true);
                         if (sharedStatus != null)
                         {
-                            var sender_ = new User(sharedStatus.User);
+                            var sharedBy = new User(sharedStatus.User);
 
-                            DialogsService.ShowWarningToast($"This password was shared with you by {sender_.Email} at {sharedStatus.Time.UnixTimeStampToDateTime()} and can't be edited or shared.");
+                            DialogsService.ShowWarningToast($"This password was shared with you by {sharedBy.Email} at {sharedStatus.Time.UnixTimeStampToDateTime()} and can't be edited or shared.");
                             break;
                         }
 

@@ -190,20 +190,20 @@ namespace WelsaZa.Views
         }
         private bool _confirmButtonVisible;
 
-        public string CreatedPasswordText
+        public string CreatedPinCodeText
         {
-            get => _createdPasswordText;
+            get => _createdPinCodeText;
             set
             {
-                if (String.Equals(_createdPasswordText, value, StringComparison.Ordinal))
+                if (String.Equals(_createdPinCodeText, value, StringComparison.Ordinal))
                 {
                     return;
                 }
-                _createdPasswordText = value;
+                _createdPinCodeText = value;
                 OnPropertyChanged();
             }
         }
-        private string _createdPasswordText = string.Empty;
+        private string _createdPinCodeText = string.Empty;
 
         public string MasterPassword
         {
@@ -416,7 +416,7 @@ namespace WelsaZa.Views
                     DialogsService.ShowErrorToast(AppResources.error_pincode_to_short);
                     return;
                 }
-                CreatedPasswordText = PinCodeText;
+                CreatedPinCodeText = PinCodeText;
                 PinCodeText = string.Empty;
                 PinCodeTitle = AppResources.confirm_pincode;
                 SaveButtonVisible = false;
@@ -438,7 +438,7 @@ namespace WelsaZa.Views
 
             // Ordinal string comparison. On a mismatch both the typed digits and the first entry
             // are left as they are.
-            if (PinCodeText != CreatedPasswordText)
+            if (PinCodeText != CreatedPinCodeText)
             {
                 DialogsService.ShowErrorToast(AppResources.error_incorrect_pincode);
                 return;
@@ -456,10 +456,10 @@ namespace WelsaZa.Views
                 };
 
                 var pinCodeInfoJson = pinCodeInfo.ToJson();
-                var encodePinCodeInfo = CryptoService.EncryptIt(pinCodeInfoJson, keyMaterial);
+                var encryptedPinCodeInfo = CryptoService.EncryptIt(pinCodeInfoJson, keyMaterial);
                 // The encrypted JSON is stored first and PinCodeEnable is set only after it, so
                 // the flag is never set without data to decrypt.
-                StorageService.PinCodeAuthData = encodePinCodeInfo;
+                StorageService.PinCodeAuthData = encryptedPinCodeInfo;
                 StorageService.PinCodeEnable = true;
                 DialogsService.HideLoadingDialog();
                 StorageService.PinCodeAttemp = 0;
@@ -480,49 +480,49 @@ namespace WelsaZa.Views
         /// </summary>
         private void onPinCodePanelWrapLayoutSizeChanged(object sender, EventArgs e)
         {
-            var w = pinCodePanelWrapLayout.Width;
+            var width = pinCodePanelWrapLayout.Width;
             pinCodePanelWrapLayout.Children.Clear();
             for (var i = 1; i <= 9; i++)
             {
                 var button = new Button
                 {
-                    WidthRequest = w / 4,
-                    HeightRequest = w / 4,
-                    CornerRadius = (int)w / 8,
+                    WidthRequest = width / 4,
+                    HeightRequest = width / 4,
+                    CornerRadius = (int)width / 8,
                     BorderWidth = 3,
                     BorderColor = Color.FromHex("#6F6F6F"),
                     BackgroundColor = Color.White,
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     VerticalOptions = LayoutOptions.Center,
-                    FontSize = (int)w / 8,
+                    FontSize = (int)width / 8,
                     TextColor = Color.FromHex("#6F6F6F"),
                     FontAttributes = FontAttributes.Bold,
                     Text = $"{i}"
                 };
-                button.Clicked += onDigitalButtonClick;
+                button.Clicked += OnDigitButtonClick;
                 pinCodePanelWrapLayout.Children.Add(button);
             }
 
             var button0 = new Button
             {
-                WidthRequest = w / 4,
-                HeightRequest = w / 4,
-                CornerRadius = (int)w / 8,
+                WidthRequest = width / 4,
+                HeightRequest = width / 4,
+                CornerRadius = (int)width / 8,
                 BorderWidth = 3,
                 BorderColor = Color.FromHex("#6F6F6F"),
                 BackgroundColor = Color.White,
                 HorizontalOptions = LayoutOptions.CenterAndExpand,
                 VerticalOptions = LayoutOptions.Center,
-                FontSize = (int)w / 8,
+                FontSize = (int)width / 8,
                 TextColor = Color.FromHex("#6F6F6F"),
                 FontAttributes = FontAttributes.Bold,
                 Text = "0"
             };
-            button0.Clicked += onDigitalButtonClick;
+            button0.Clicked += OnDigitButtonClick;
             pinCodePanelWrapLayout.Children.Add(button0);
         }
 
-        private void onDigitalButtonClick(object sender, EventArgs e)
+        private void OnDigitButtonClick(object sender, EventArgs e)
         {
             var button = sender as Button;
             // TryParse accepts only senders whose text is a digit label.

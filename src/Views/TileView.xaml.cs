@@ -153,10 +153,10 @@ namespace WelsaZa.Views
             // This is the space left over per column after 20 units of padding and each tile's
             // margin. It can be negative. With 370 and 80: (350 - 90 * 4) / 4 = -2.5, so tiles
             // shrink to 77.5 to fill the row exactly.
-            var adjustedItemSize = ((Width - 20) - ((ItemsSizeRequest + 10) * CollectionViewSpan)) / CollectionViewSpan;
-			if (AdjustedItemSize != (ItemsSizeRequest + adjustedItemSize))
+            var leftoverPerColumn = ((Width - 20) - ((ItemsSizeRequest + 10) * CollectionViewSpan)) / CollectionViewSpan;
+			if (AdjustedItemSize != (ItemsSizeRequest + leftoverPerColumn))
             {
-                AdjustedItemSize = ItemsSizeRequest + adjustedItemSize;
+                AdjustedItemSize = ItemsSizeRequest + leftoverPerColumn;
             }
 		}
 

@@ -113,14 +113,14 @@ namespace WelsaZa.Views
                 case RowItemType.CreditCard:
                     // The tapped Guid is also the stored entry's key. If no entry is found, a
                     // toast is shown and no page is pushed.
-                    var foundedCardEntry = await DataService.GetCreditCardEntryByGuid(itemGuid).ConfigureAwait(true);
-                    if (foundedCardEntry == null)
+                    var foundCardEntry = await DataService.GetCreditCardEntryByGuid(itemGuid).ConfigureAwait(true);
+                    if (foundCardEntry == null)
                     {
                         DialogsService.ShowErrorToast("Something went wrong");
                         return;
                     }
                     DialogsService.HideLoadingDialog();
-                    await Navigation.PushAsync(new CreditCardPage(new CreditCardViewModel(foundedCardEntry, CreditCardPageType.Edit))).ConfigureAwait(true);
+                    await Navigation.PushAsync(new CreditCardPage(new CreditCardViewModel(foundCardEntry, CreditCardPageType.Edit))).ConfigureAwait(true);
                     break;
                 case RowItemType.AddNewBankAccount:
                     var bankAccountEntry = new BankAccountEntry { Guid = Guid.NewGuid() };
@@ -128,15 +128,15 @@ namespace WelsaZa.Views
                     await Navigation.PushAsync(new BankAccountPage(bankAccountVm)).ConfigureAwait(true);
                     break;
                 case RowItemType.BankAccount:
-                    var foundedAccountEntry =
+                    var foundAccountEntry =
                         await DataService.GetBankAccountEntryByGuid(itemGuid).ConfigureAwait(true);
-                    if (foundedAccountEntry == null)
+                    if (foundAccountEntry == null)
                     {
                         DialogsService.ShowErrorToast("Something went wrong");
                         return;
                     }
                     DialogsService.HideLoadingDialog();
-                    await Navigation.PushAsync(new BankAccountPage(new BankAccountViewModel(foundedAccountEntry, BankAccountPageType.Edit))).ConfigureAwait(true);
+                    await Navigation.PushAsync(new BankAccountPage(new BankAccountViewModel(foundAccountEntry, BankAccountPageType.Edit))).ConfigureAwait(true);
                     break;
                 case RowItemType.AddNewPersonalIDs:
                     var personalIdsEntry = new PersonalIDsEntry { Guid = Guid.NewGuid() };
@@ -145,36 +145,36 @@ namespace WelsaZa.Views
                     await Navigation.PushAsync(new PersonalIDsPage(personalIdsVm)).ConfigureAwait(true);
                     break;
                 case RowItemType.PersonalIDs:
-                    var foundedPersonalIDsEntry =
+                    var foundPersonalIDsEntry =
                         await DataService.GetPersonalIDsEntryByGuid(itemGuid).ConfigureAwait(true);
-                    if (foundedPersonalIDsEntry == null)
+                    if (foundPersonalIDsEntry == null)
                     {
                         DialogsService.ShowErrorToast("Something went wrong");
                         return;
                     }
-                    PersonalIDsPageType foundedPersonalType;
+                    PersonalIDsPageType personalIDsPageType;
                     // Maps the stored type code to a page type. Any unrecognised code opens the
                     // page with None.
-                    switch (foundedPersonalIDsEntry.PersonalType)
+                    switch (foundPersonalIDsEntry.PersonalType)
                     {
                         case "tdl":
-                            foundedPersonalType = PersonalIDsPageType.DriverLicense;
+                            personalIDsPageType = PersonalIDsPageType.DriverLicense;
                             break;
                         case "tss":
-                            foundedPersonalType = PersonalIDsPageType.SocialSecurity;
+                            personalIDsPageType = PersonalIDsPageType.SocialSecurity;
                             break;
                         case "tp":
-                            foundedPersonalType = PersonalIDsPageType.Passport;
+                            personalIDsPageType = PersonalIDsPageType.Passport;
                             break;
                         case "tm":
-                            foundedPersonalType = PersonalIDsPageType.Membership;
+                            personalIDsPageType = PersonalIDsPageType.Membership;
                             break;
                         default:
-                            foundedPersonalType = PersonalIDsPageType.None;
+                            personalIDsPageType = PersonalIDsPageType.None;
                             break;
                     }
                     DialogsService.HideLoadingDialog();
-                    await Navigation.PushAsync(new PersonalIDsPage(new PersonalIDsViewModel(foundedPersonalIDsEntry, PersonalIDsPageType.Edit, foundedPersonalType))).ConfigureAwait(true);
+                    await Navigation.PushAsync(new PersonalIDsPage(new PersonalIDsViewModel(foundPersonalIDsEntry, PersonalIDsPageType.Edit, personalIDsPageType))).ConfigureAwait(true);
                     break;
                 default:
                     DialogsService.ShowErrorToast("Something went wrong");

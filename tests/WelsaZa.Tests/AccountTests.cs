@@ -223,7 +223,7 @@ namespace WelsaZa.Tests
             var change = OpenChangePassword();
             change.Password = "Old-pass-1";
             change.SecurePasswordViewModel.Password = "New-pass-2";
-            change.ComfirmNewPassword = "New-pass-2";
+            change.ConfirmNewPassword = "New-pass-2";
             change.CheckNewPasswordCommand.Execute(null);
             fixture.Dialogs.WaitForToast(AppResources.password_successfully_changed);
             Phone.WaitForPage<SettingsPage>();
@@ -246,12 +246,12 @@ namespace WelsaZa.Tests
             var change = OpenChangePassword();
             change.Password = "Wrong-pass-1";
             change.SecurePasswordViewModel.Password = "New-pass-2";
-            change.ComfirmNewPassword = "New-pass-2";
+            change.ConfirmNewPassword = "New-pass-2";
             change.CheckNewPasswordCommand.Execute(null);
             fixture.Dialogs.WaitForToast(AppResources.wrong_current_password);
 
             change.Password = "Old-pass-1";
-            change.ComfirmNewPassword = "New-pass-3";
+            change.ConfirmNewPassword = "New-pass-3";
             change.CheckNewPasswordCommand.Execute(null);
             fixture.Dialogs.WaitForToast(AppResources.passwords_dont_match);
             Assert.Same(change, Phone.TopPage);

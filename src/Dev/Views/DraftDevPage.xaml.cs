@@ -5,18 +5,18 @@ namespace WelsaZa.Dev.Views
 {
   public partial class DraftDevPage : ContentPage
   {
-    string _cartNumber = "10";
+    string _cardNumber = "10";
     public string CardNumber
     {
       get
       {
-        return _cartNumber;
+        return _cardNumber;
       }
       set
       {
         // Returning on an equal value stops the two-way Entry binding from raising change events
         // again.
-        if (string.Equals(_cartNumber, value, StringComparison.Ordinal))
+        if (string.Equals(_cardNumber, value, StringComparison.Ordinal))
         {
           return;
         }
@@ -27,7 +27,7 @@ namespace WelsaZa.Dev.Views
         }
 
         // Every "1" becomes "3", so typing "1201" shows "3203".
-        _cartNumber = value.Replace(oldValue: "1",
+        _cardNumber = value.Replace(oldValue: "1",
             newValue: "3",
             comparisonType: StringComparison.Ordinal);
 

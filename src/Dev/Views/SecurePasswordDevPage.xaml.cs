@@ -20,21 +20,21 @@ namespace WelsaZa.Dev.Views
     /// The length is kept as text for the Entry binding and is parsed only when Generate is
     /// clicked.
     /// </summary>
-    string pu = "10";
+    string passwordLength = "10";
     public string PasswordLength
     {
       get
       {
-        return pu;
+        return passwordLength;
       }
       set
       {
-        if (string.Equals(pu, value, StringComparison.Ordinal))
+        if (string.Equals(passwordLength, value, StringComparison.Ordinal))
         {
           return;
         }
 
-        pu = value;
+        passwordLength = value;
 
         OnPropertyChanged(nameof(PasswordLength));
       }

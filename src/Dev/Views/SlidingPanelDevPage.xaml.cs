@@ -17,7 +17,7 @@ namespace WelsaZa.Dev.Views
     public partial class SlidingPanelDevPage : ContentPage
     {
         private Command _expandCommand;
-        private Command _collapeCommand;
+        private Command _collapseCommand;
         private Command _itemsFoundCommand;
         private Command _itemsNotFoundCommand;
         private DevelopmentViewModel _viewModel;
@@ -29,7 +29,7 @@ namespace WelsaZa.Dev.Views
             InitializeComponent();
             BindingContext = ViewModel = new DevelopmentViewModel();
             ExpandCommand = new Command(async () => await ExecuteExpandSlidingPanelCommand().ConfigureAwait(true));
-            CollapeCommand = new Command(async () => await ExecuteCollapseSlidingPanelCommand().ConfigureAwait(true));
+            CollapseCommand = new Command(async () => await ExecuteCollapseSlidingPanelCommand().ConfigureAwait(true));
             ItemsFoundCommand = new Command(async () => await ExecuteItemsFoundCommand().ConfigureAwait(true));
             ItemsNotFoundCommand = new Command(async () => await ExecuteItemsNotFoundCommand().ConfigureAwait(true));
             SizeChanged += OnSizeChanged;
@@ -51,13 +51,13 @@ namespace WelsaZa.Dev.Views
             }
         }
 
-        public Command CollapeCommand
+        public Command CollapseCommand
         {
-            get => _collapeCommand;
+            get => _collapseCommand;
             set
             {
-                if (Equals(_collapeCommand, value)) return;
-                _collapeCommand = value;
+                if (Equals(_collapseCommand, value)) return;
+                _collapseCommand = value;
                 OnPropertyChanged();
             }
         }
@@ -133,7 +133,6 @@ namespace WelsaZa.Dev.Views
             if (sender is ListView listView)
             {
                 await ExecuteCollapseSlidingPanelCommand().ConfigureAwait(true);
-                var _platformService = DependencyService.Get<IPlatform>();
                 // Clearing the selection lets the same row raise the event again. Setting null
                 // raises the handler once more, and on that pass the panel collapses again.
                 listView.SelectedItem = null;
@@ -153,18 +152,18 @@ namespace WelsaZa.Dev.Views
             await Task.WhenAll(SlidingPanel.TranslateTo(0, Height - SlidingPanel.Height - SlidingPanel.Y, 500, Easing.SinIn)).ConfigureAwait(true);
             // Only entries whose second-level domain text equals "pikabu.ru" exactly are kept. An
             // empty result leaves the list at zero height, not in the "not found" state.
-            var foundedEntries = (await _dataService.GetPasswordEntries().ConfigureAwait(true)).Where(p => p.SecondLevelDomain.ToString() == "pikabu.ru").ToList();
-            foreach (var entry in foundedEntries)
+            var foundEntries = (await _dataService.GetPasswordEntries().ConfigureAwait(true)).Where(p => p.SecondLevelDomain.ToString() == "pikabu.ru").ToList();
+            foreach (var entry in foundEntries)
             {
                 // One awaited lookup per entry, in order. A null status is treated as allowing the
                 // password to be seen.
-                var state = await _sharingService.GetSharedStatusBy(entry.Guid).ConfigureAwait(true);
+                var sharedStatus = await _sharingService.GetSharedStatusBy(entry.Guid).ConfigureAwait(true);
                 ViewModel.BSPMenuItems.Add(new BSPMenuItem
                 {
                     OpenData = entry.Username,
                     SecretData = entry.Password,
                     MenuItemType = BSPMenuItemType.Password,
-                    AllowSeePassword = state == null || state.AllowSeePwd != 0
+                    AllowSeePassword = sharedStatus == null || sharedStatus.AllowSeePwd != 0
                 });
             }
 
@@ -172,7 +171,7 @@ namespace WelsaZa.Dev.Views
             SlidingPanelListView.Opacity = 0;
             // Grows the list from 0 to its full height, row height times item count, over 500 ms
             // at 16 ms steps. This runs alongside the fade below; the call itself is not awaited.
-            SlidingPanelListView.Animate("hight_change", input => SlidingPanelListView.HeightRequest = input, 0, SlidingPanelListView.RowHeight * ViewModel.BSPMenuItems.Count, 16, 500, Easing.SinIn);
+            SlidingPanelListView.Animate("height_change", input => SlidingPanelListView.HeightRequest = input, 0, SlidingPanelListView.RowHeight * ViewModel.BSPMenuItems.Count, 16, 500, Easing.SinIn);
             SlidingPanelListView.IsVisible = true;
             await SlidingPanelListView.FadeTo(1, 600, Easing.SinIn).ConfigureAwait(true);
             // The spinner is hidden only after the list has faded in, so it keeps its space until
