@@ -346,7 +346,7 @@ namespace WelsaZa.Platform.Stubs
                     webViews.Add(webView);
                 }
             }
-            foreach (var child in ((IElementController)element).LogicalChildren.ToArray())
+            foreach (var child in element.LogicalChildren.ToArray())
             {
                 Render(child, webViews);
             }
@@ -411,7 +411,7 @@ namespace WelsaZa.Platform.Stubs
                     AddItemsTexts(itemsView, texts);
                     return;
             }
-            foreach (var child in ((IElementController)element).LogicalChildren.ToArray())
+            foreach (var child in element.LogicalChildren.ToArray())
             {
                 AddTexts(child, texts, origin, scrollable || element is ScrollView);
             }

@@ -139,12 +139,6 @@ namespace WelsaZa.Platform.Stubs
         }
     }
 
-    public class NotificationEventArgs : EventArgs
-    {
-        public string Title { get; set; }
-        public string Message { get; set; }
-    }
-
     /// <summary>
     /// A notification that was scheduled, with the id ScheduleNotification returned.
     /// </summary>

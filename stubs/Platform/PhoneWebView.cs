@@ -184,7 +184,7 @@ namespace WelsaZa.Platform.Stubs
                 settingSource = true;
                 try
                 {
-                    ((IElementController)webView).SetValueFromRenderer(WebView.SourceProperty, source);
+                    webView.SetValueFromRenderer(WebView.SourceProperty, source);
                 }
                 finally
                 {

@@ -48,7 +48,7 @@ namespace WelsaZa.Tests
             {
                 var account = fixture.State.Accounts["pp%" + email];
                 Assert.NotNull(account.PublicKey);
-                Assert.True(fixture.State.ItemsOf(account.User).ContainsKey("62198f3c-7d4c-48fa-93a6-468ce6034a71"));
+                Assert.True(fixture.State.ItemsOf(account.User).ContainsKey(UserSettingsEntry.DefaultGuid.ToString()));
             }
         }
 

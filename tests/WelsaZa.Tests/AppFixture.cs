@@ -150,13 +150,13 @@ namespace WelsaZa.Tests
             Phone.OnMainThread(() => page.Layout(new Rectangle(0, 0, width, height)));
 
         public static IEnumerable<Element> Descendants(Element element) =>
-            new[] { element }.Concat(((IElementController)element).LogicalChildren.ToArray().SelectMany(Descendants));
+            new[] { element }.Concat(element.LogicalChildren.ToArray().SelectMany(Descendants));
 
         /// <summary>
         /// Clicks the button with this text, as a finger does.
         /// </summary>
         public static void Click(Element root, string text) => Phone.OnMainThread(() =>
-            ((IButtonController)Descendants(root).OfType<Button>().First(button => button.Text == text)).SendClicked());
+            Descendants(root).OfType<Button>().First(button => button.Text == text).SendClicked());
 
         /// <summary>
         /// Waits until what the pages started on the main thread (a list's load, the check for

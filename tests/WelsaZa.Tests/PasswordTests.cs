@@ -46,9 +46,9 @@ namespace WelsaZa.Tests
             // Turned to landscape and back, the tiles are laid out as they were.
             var tiles = page.PasswordsTileViewControl;
             var (perRow, tileWidth) = (tiles.RowItemsCount, tiles.RowItemWidth);
-            AppFixture.Rotate(page, 640, 360);
+            AppFixture.Rotate(page, PhoneDeviceInfo.ScreenHeight, PhoneDeviceInfo.ScreenWidth);
             AppFixture.WaitUntil(() => tiles.RowItemsCount > perRow, "the landscape layout");
-            AppFixture.Rotate(page, 360, 640);
+            AppFixture.Rotate(page, PhoneDeviceInfo.ScreenWidth, PhoneDeviceInfo.ScreenHeight);
             AppFixture.WaitUntil(() => tiles.RowItemsCount == perRow && tiles.RowItemWidth == tileWidth, "the portrait layout as before");
 
             // Leaving the page empties its rows; every change of the rows came on the main thread.

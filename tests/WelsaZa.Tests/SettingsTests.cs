@@ -87,8 +87,8 @@ namespace WelsaZa.Tests
             var pinPage = Phone.WaitForPage<PinCodePage>();
             // Turned to landscape and back, the keypad keeps its ten digits.
             AppFixture.WaitUntil(() => AppFixture.Descendants(pinPage).OfType<Button>().Any(button => button.Text == "0"), "the PIN keypad");
-            AppFixture.Rotate(pinPage, 640, 360);
-            AppFixture.Rotate(pinPage, 360, 640);
+            AppFixture.Rotate(pinPage, PhoneDeviceInfo.ScreenHeight, PhoneDeviceInfo.ScreenWidth);
+            AppFixture.Rotate(pinPage, PhoneDeviceInfo.ScreenWidth, PhoneDeviceInfo.ScreenHeight);
             Assert.Equal(10, AppFixture.Descendants(pinPage).OfType<Button>().Count(button => button.Text.Length == 1 && char.IsDigit(button.Text[0])));
             // A wrong PIN first; the right one then clears the count of wrong attempts.
             fixture.Dialogs.Clear();
