@@ -92,7 +92,7 @@ namespace WelsaZa.Tests
             Assert.Equal(10, AppFixture.Descendants(pinPage).OfType<Button>().Count(button => button.Text.Length == 1 && char.IsDigit(button.Text[0])));
             // A wrong PIN first; the right one then clears the count of wrong attempts.
             fixture.Dialogs.Clear();
-            TypePin(pinPage, "2468");
+            TypePin(pinPage, WrongPin());
             pinPage.UnlockCommand.Execute(null);
             fixture.Dialogs.WaitForToast(AppResources.error_incorrect_pincode);
             Assert.Equal(1, Storage.PinCodeAttemp);
@@ -113,17 +113,18 @@ namespace WelsaZa.Tests
             await fixture.Restart();
             var pinPage = Phone.WaitForPage<PinCodePage>();
             fixture.Dialogs.Clear();
+            var wrongPin = WrongPin();
 
             for (var attempt = 1; attempt <= 2; attempt++)
             {
-                TypePin(pinPage, "2468");
+                TypePin(pinPage, wrongPin);
                 pinPage.UnlockCommand.Execute(null);
                 AppFixture.WaitUntil(() => fixture.Dialogs.Toasts.Count == attempt, "the toast of attempt " + attempt);
                 Assert.Equal(AppResources.error_incorrect_pincode, fixture.Dialogs.LastToast);
                 Assert.Equal(attempt, Storage.PinCodeAttemp);
                 Assert.Same(pinPage, Phone.TopPage);
             }
-            TypePin(pinPage, "2468");
+            TypePin(pinPage, wrongPin);
             pinPage.UnlockCommand.Execute(null);
 
             Phone.WaitForPage<LoginPage>();
@@ -307,6 +308,18 @@ namespace WelsaZa.Tests
             Assert.NotEqual(0, Storage.SleepDateTime);
             Storage.SleepDateTime -= minutes * 60 + 1;
             fixture.App.SendResume();
+        }
+
+        /// <summary>
+        /// A wrong PIN whose key the stored sign-in refuses. By chance (about one key in 256) a
+        /// wrong key still finds valid padding and decrypts to garbage, which the page does not
+        /// count as a wrong PIN.
+        /// </summary>
+        private string WrongPin()
+        {
+            var crypto = fixture.Service<CryptoService>();
+            return new[] { "2468", "8642", "4826" }.First(pin =>
+                crypto.DecryptIt(Storage.PinCodeAuthData, crypto.CreateKeyMaterial(crypto.GenerateHashPassword(pin), crypto.GetPinCodeSalt())) == "");
         }
 
         private static void TypePin(PinCodePage page, string pin)
